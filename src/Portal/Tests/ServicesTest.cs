@@ -1,0 +1,55 @@
+using System;
+using Microsoft.AspNetCore;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.Extensions.Hosting;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.DependencyInjection;
+using QuaraNo.Cms.Requests;
+using Xunit;
+using QuaraNo.Cms.Testing.Host;
+using QuaraNo.Cms.Testing.Hosts;
+using QuaraNo.Cms.Validation;
+using QuaraNo.Cms.Data;
+using QuaraNo.Cms.Themes;
+using QuaraNo.Cms.CustomValidationAttributes;
+using QuaraNo.Cms.Testing.Hosts.Basic;
+
+namespace QuaraNo.Cms.Portal.Tests
+{
+    public class TestTransientService : ITestTransientService
+    {
+    }
+
+    public class TestScopedService : ITestScopedService
+    {
+
+    }
+
+    /// <summary>
+    /// Each instance is stamped with its creation time, so two resolutions can be told apart by
+    /// Value.
+    /// </summary>
+    public class AScopedModel
+    {
+	    /// <summary>
+	    /// just to prove something unique
+	    /// </summary>
+	    public DateTime Value { get; set; } = DateTime.Now;
+    }
+
+    public class ATransientModel
+    {
+	    /// <summary>
+	    /// just to prove something unique
+	    /// </summary>
+	    public DateTime Value { get; set; } = DateTime.Now;
+    }
+
+    public class ASingletonModel
+    {
+	    /// <summary>
+	    /// just to prove something unique
+	    /// </summary>
+	    public DateTime Value { get; set; } = DateTime.Now;
+    }
+}

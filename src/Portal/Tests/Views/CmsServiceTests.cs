@@ -1,0 +1,33 @@
+using Microsoft.Extensions.DependencyInjection;
+using QuaraNo.Cms.Testing.Host;
+
+namespace QuaraNo.Cms.Portal.Tests.Views;
+
+
+// ReSharper disable InconsistentNaming
+public class CmsServiceTests : IClassFixture<PortalTestHostContext>
+{
+    private UnitTestWebHost<PortalTestStartup> _webhost;
+
+    public CmsServiceTests(PortalTestHostContext fixture)
+    {
+        _webhost = fixture;
+    }
+
+    [Fact]
+    public void ValidateExistenceActionsAndViews()
+    {
+        // A fresh scope, so scoped services are not shared with other tests on the same fixture.
+        using var scope = _webhost.CreateNewScope();
+        var scopedService = scope.ServiceProvider;
+
+        Assert.NotNull(scopedService);
+
+        var cmsService = scopedService.GetService<CmsService>();
+        Assert.NotNull(cmsService);
+
+        // Empty lists mean the controllers or views were not discovered in the test host.
+        Assert.NotEmpty(cmsService.GetActions(scopedService));
+        Assert.NotEmpty(cmsService.GetViews());
+    }
+}
