@@ -1,4 +1,9 @@
+using System.Collections.Concurrent;
+using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
+using QuaraNo.Cms.Common;
+using QuaraNo.Cms.Entities;
+using QuaraNo.Cms.Requests;
 
 namespace QuaraNo.Cms
 {
@@ -9,10 +14,14 @@ namespace QuaraNo.Cms
     public abstract partial class CmsRequestContext : IDisposable
     {
         protected int _disposed;
+        private readonly ConcurrentDictionary<Type, object> _storage = new ConcurrentDictionary<Type, object>();
+        private IDomainEntity _domain;
+        private IDomainDnsEntity _domainDns;
 
-        protected CmsRequestContext(IServiceProvider services)
+        protected CmsRequestContext(IServiceProvider services, CmsRequestContextStack stack)
         {
             Services = services;
+            Stack = stack;
         }
 
         /// <summary>
@@ -20,9 +29,75 @@ namespace QuaraNo.Cms
         /// </summary>
         public IServiceProvider Services { get; }
 
+        /// <summary>
+        /// The stack of local contexts of the scope this context belongs to.
+        /// </summary>
+        public CmsRequestContextStack Stack { get; }
+
+        /// <summary>
+        /// The HTTP context of the request; null for local work.
+        /// </summary>
+        public virtual HttpContext HttpContext => null;
+
+        /// <summary>
+        /// The signed-in account, when there is one.
+        /// </summary>
+        public AccountEntity Account { get; set; }
+
+        /// <summary>
+        /// Local work on behalf of the system rather than of an account.
+        /// </summary>
+        public bool IsSystemAccount { get; set; }
+
+        /// <summary>
+        /// The domain of the request; the default domain when nothing else set it.
+        /// </summary>
+        public IDomainEntity Domain
+        {
+            get { EnsureDomain(); return _domain; }
+            set => _domain = value;
+        }
+
+        public IDomainDnsEntity DomainDns
+        {
+            get { EnsureDomain(); return _domainDns; }
+            set => _domainDns = value;
+        }
+
         public T GetService<T>() => Services.GetService<T>();
 
         public object GetService(Type type) => Services.GetService(type);
+
+        /// <summary>
+        /// A new service scope below this context's services.
+        /// </summary>
+        public IServiceScope CreateScope() => Services.GetRequiredService<IServiceScopeFactory>().CreateScope();
+
+        /// <summary>
+        /// The value of type <typeparamref name="T"/> kept with this context, or null.
+        /// </summary>
+        public T Storage<T>() where T : class => _storage.TryGetValue(typeof(T), out var value) ? (T)value : null;
+
+        /// <summary>
+        /// Keeps the value with this context (null removes it) and gives it back.
+        /// </summary>
+        public T Storage<T>(T value) where T : class
+        {
+            if (value == null)
+                _storage.TryRemove(typeof(T), out _);
+            else
+                _storage[typeof(T)] = value;
+            return value;
+        }
+
+        protected virtual void EnsureDomain()
+        {
+            if (_domain != null && _domainDns != null)
+                return;
+            var result = GetService<IDomainRequestService>()?.GetDomain(HttpContext);
+            _domain ??= result?.Domain;
+            _domainDns ??= result?.DomainDns;
+        }
 
         public virtual void Dispose()
         {
