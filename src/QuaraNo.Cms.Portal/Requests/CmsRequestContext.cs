@@ -99,11 +99,16 @@ namespace QuaraNo.Cms
             _domainDns ??= result?.DomainDns;
         }
 
+        /// <summary>
+        /// Disposes the context once: the disposable values in its storage go with it (newest first).
+        /// </summary>
         public virtual void Dispose()
         {
             if (Interlocked.Exchange(ref _disposed, 1) != 0)
                 return;
             OnDispose();
+            foreach (var value in _storage.Values.OfType<IDisposable>())
+                value.Dispose();
         }
 
         protected virtual void OnDispose()
