@@ -15,6 +15,7 @@ namespace QuaraNo.Common
     {
         private readonly string _url;
         private readonly CancellationTokenSource _cancel = new CancellationTokenSource();
+        private HttpClient _client;
 
         public EventSourceHandler(string url)
         {
@@ -65,7 +66,7 @@ namespace QuaraNo.Common
             new StringContent(JsonConvert.SerializeObject(payload), Encoding.UTF8, "application/json");
 
         /// <summary>
-        /// A client for one connection; it is disposed when the connection ends.
+        /// The client of this handler, asked for at its first connection and disposed with it.
         /// </summary>
         protected virtual HttpClient GetClient() => new HttpClient();
 
@@ -77,34 +78,20 @@ namespace QuaraNo.Common
         private void Start(Func<HttpRequestMessage> createRequest)
         {
             var token = _cancel.Token;
-            _ = Task.Run(async () =>
+            _ = Task.Run(() => WebClientHelper.ReadEventStream(() => _client ??= GetClient(), createRequest, token, (state, value) =>
             {
-                SetState(WebClientHelper.SseStateChange.Connecting);
-                try
-                {
-                    using var client = GetClient();
-                    using var request = createRequest();
-                    using var response = await client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, token);
-                    response.EnsureSuccessStatusCode();
-                    SetState(WebClientHelper.SseStateChange.Connected);
-                    await using var stream = await response.Content.ReadAsStreamAsync(token);
-                    await SseMessage.ReadAllAsync(stream, PublishData, token);
-                }
-                catch (OperationCanceledException) when (token.IsCancellationRequested)
-                {
-                }
-                catch (Exception ex)
-                {
-                    Logger?.LogError(ex, "Event stream {Url} failed", _url);
-                    Error?.Invoke(this, new ErrorEventArgs(ex));
-                }
-                SetState(WebClientHelper.SseStateChange.Disconnected);
-            });
+                if (state == WebClientHelper.SseStateChange.Error)
+                    Error?.Invoke(this, new ErrorEventArgs((Exception)value));
+                else
+                    StateChange?.Invoke(this, new StateChangeEventArgs(state));
+            }, PublishData, Logger));
         }
 
-        private void SetState(WebClientHelper.SseStateChange state) => StateChange?.Invoke(this, new StateChangeEventArgs(state));
-
-        public void Dispose() => _cancel.Cancel();
+        public void Dispose()
+        {
+            _cancel.Cancel();
+            _client?.Dispose();
+        }
 
         public class StateChangeEventArgs : EventArgs
         {

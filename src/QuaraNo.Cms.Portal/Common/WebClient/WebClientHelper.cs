@@ -44,38 +44,52 @@ namespace QuaraNo.Common.WebClient
 
         /// <summary>
         /// Sends the request (the url relative to the base address) and reads the event stream it
-        /// answers until it ends or the token fires: state changes Connecting, Connected (the
-        /// object is the status code), Error (on failure, instead of throwing) and finally
-        /// Disconnected.
+        /// answers until it ends or the token fires: state changes Connecting (the object is the
+        /// address), Connected (the status code), Error (on failure, instead of throwing; the
+        /// exception) and finally Disconnected.
         /// </summary>
-        public async Task EventStream(string url, HttpMethod method, HttpContent content, CancellationToken token,
+        public Task EventStream(string url, HttpMethod method, HttpContent content, CancellationToken token,
             Action<HttpRequestMessage> configure, Action<SseStateChange, object> stateChange, Action<SseEventTypes, string> message)
+        {
+            return ReadEventStream(() => Client, () =>
+            {
+                var request = new HttpRequestMessage(method, new Uri(_baseAddress, url)) { Content = content };
+                request.Headers.Accept.ParseAdd("text/event-stream");
+                configure?.Invoke(request);
+                return request;
+            }, token, stateChange, e =>
+            {
+                if (e.Id != null)
+                    message?.Invoke(SseEventTypes.Id, e.Id);
+                if (e.Event != "message")
+                    message?.Invoke(SseEventTypes.Event, e.Event);
+                message?.Invoke(SseEventTypes.Message, e.Data);
+            }, _logger);
+        }
+
+        /// <summary>
+        /// What both event stream clients do: sends the request, reads the events into
+        /// <paramref name="dispatch"/> and reports the states as <see cref="EventStream"/> does.
+        /// </summary>
+        internal static async Task ReadEventStream(Func<HttpClient> client, Func<HttpRequestMessage> createRequest, CancellationToken token,
+            Action<SseStateChange, object> stateChange, Action<SseMessage> dispatch, ILogger logger)
         {
             try
             {
-                stateChange?.Invoke(SseStateChange.Connecting, url);
-                using var request = new HttpRequestMessage(method, new Uri(_baseAddress, url)) { Content = content };
-                request.Headers.Accept.ParseAdd("text/event-stream");
-                configure?.Invoke(request);
-                using var response = await Client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, token);
+                using var request = createRequest();
+                stateChange?.Invoke(SseStateChange.Connecting, request.RequestUri);
+                using var response = await client().SendAsync(request, HttpCompletionOption.ResponseHeadersRead, token);
                 response.EnsureSuccessStatusCode();
                 stateChange?.Invoke(SseStateChange.Connected, response.StatusCode);
                 await using var stream = await response.Content.ReadAsStreamAsync(token);
-                await SseMessage.ReadAllAsync(stream, e =>
-                {
-                    if (e.Id != null)
-                        message?.Invoke(SseEventTypes.Id, e.Id);
-                    if (e.Event != "message")
-                        message?.Invoke(SseEventTypes.Event, e.Event);
-                    message?.Invoke(SseEventTypes.Message, e.Data);
-                }, token);
+                await SseMessage.ReadAllAsync(stream, dispatch, token);
             }
-            catch (OperationCanceledException) when (token.IsCancellationRequested)
+            catch (Exception) when (token.IsCancellationRequested)
             {
             }
             catch (Exception ex)
             {
-                _logger?.LogError(ex, "Event stream {Url} failed", url);
+                logger?.LogError(ex, "Event stream failed");
                 stateChange?.Invoke(SseStateChange.Error, ex);
             }
             finally
