@@ -16,6 +16,14 @@ using QuaraNo.Cms.Testing.Hosts.Basic;
 
 namespace QuaraNo.Cms.Portal.Tests
 {
+    public interface ITestScopedService
+    {
+    }
+
+    public interface ITestTransientService
+    {
+    }
+
     public class TestTransientService : ITestTransientService
     {
     }

@@ -182,7 +182,7 @@ namespace QuaraNo.Cms.Test.Activities
                     var act_stream = ormContext.FetchCollection<ActivityStreamEntity>(
                         new Orm.Query()
                             .SetTable(ActivityStreamFields.Table)
-                            .AddJoin(ActivityStreamFields.Relations.Account)
+                            .AddJoin(ActivityStreamFields.Relation.Account)
                             .AddCondition(ActivityStreamFields.Id == streamEntity.Id & ActivityStreamFields.FkActivity == activityEntity.Id)
                             .AddField(ActivityStreamFields.Table)
                             .AddField(AccountFields.Table)

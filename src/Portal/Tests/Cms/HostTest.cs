@@ -1,6 +1,5 @@
 using System.Globalization;
 using QuaraNo.Cms.Portal.Tests.Mvc;
-using QuaraNo.Cms.Responses;
 using QuaraNo.Cms.Testing.Host;
 
 namespace QuaraNo.Cms.Portal.Tests.Cms
@@ -28,7 +27,7 @@ namespace QuaraNo.Cms.Portal.Tests.Cms
             // The action name is expected back as plain text, so a mismatch shows routing to the
             // wrong controller.
             var result = _webhost.GetResponseString("/RequestStack/hello");
-            Assert.Equal(nameof(HtmlPartsController.Hello), result);
+            Assert.Equal(nameof(RequestStackController.Hello), result);
         }
     }
 }
