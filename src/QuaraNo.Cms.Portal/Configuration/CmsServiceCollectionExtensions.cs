@@ -11,7 +11,10 @@ using QuaraNo.Cms.DomainResolver;
 using QuaraNo.Cms.Logging;
 using QuaraNo.Cms.Media;
 using QuaraNo.Cms.MonitorExecution;
+using QuaraNo.Cms.Instance;
 using QuaraNo.Cms.Requests;
+using QuaraNo.Cms.Threading;
+using QuaraNo.Cms.TrackMutations;
 using QuaraNo.Common.Encryption;
 using QuaraNo.Common.IO;
 
@@ -63,6 +66,13 @@ namespace QuaraNo.Cms.Configuration
             services.AddSingleton<AccountPasswordHelper>();
             services.AddScoped<CmsAccountHelper>();
             services.AddSingleton<ICmsActivitiesService, CmsActivitiesService>();
+            services.AddSingleton<MutationLoggerHelper>();
+            services.AddSingleton<ICmsInstance, CmsInstance>();
+            services.AddSingleton<UpdateHandlerThread>();
+            services.AddSingleton<MutationHandlerContainer>();
+            services.AddSingleton<MutationTracker<MutationHandlerContainer>>();
+            services.AddSingleton<AccountMutationHandler>();
+            services.AddSingleton<IAccountMutationHandler>(s => s.GetRequiredService<AccountMutationHandler>());
             services.AddSingleton<ICmsMonitorLogger, CmsMonitorMemoryLogger>();
             services.AddSingleton<ICmsMonitorExecutionService, CmsExecutionMonitoringService>();
             return services;

@@ -4,10 +4,12 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
+using QuaraNo.Cms.Account;
 using QuaraNo.Cms.Configuration;
 using QuaraNo.Cms.Portal.Controllers;
 using QuaraNo.Cms.Requests;
 using QuaraNo.Cms.Serialization;
+using QuaraNo.Cms.TrackMutations;
 using QuaraNo.Common.Configuration;
 using QuaraNo.Orm.Entities;
 
@@ -96,6 +98,7 @@ namespace QuaraNo.Cms.Common.Hosting
             // The first resolution registers the database globally (and lets a start create it).
             app.ApplicationServices.GetRequiredService<IEntityProviderHandler>();
             ConfigureMaintenance(app.ApplicationServices);
+            StartMutationTracking(app.ApplicationServices);
             ConfigureExtender(app, env, loggerFactory);
 
             app.UseMiddleware<CmsRequestMiddleware>();
@@ -105,6 +108,15 @@ namespace QuaraNo.Cms.Common.Hosting
                 endpoints.MapControllers();
                 endpoints.MapControllerRoute("default", CmsControllerBase.DefaultRouteTemplate);
             });
+        }
+
+        /// <summary>
+        /// Registers the account handler and starts the mutation tracker's thread.
+        /// </summary>
+        protected virtual void StartMutationTracking(IServiceProvider serviceProvider)
+        {
+            serviceProvider.GetRequiredService<MutationHandlerContainer>().Register(serviceProvider.GetRequiredService<AccountMutationHandler>());
+            serviceProvider.GetRequiredService<MutationTracker<MutationHandlerContainer>>();
         }
 
         public virtual void ConfigureLogging(IApplicationBuilder app, IWebHostEnvironment env, ILoggerFactory loggerFactory)
