@@ -25,27 +25,12 @@ using Microsoft.AspNetCore.Localization;
 
 using QuaraNo.Cms.Configuration;
 using QuaraNo.Cms.Account;
-using QuaraNo.Cms.Identities;
 using QuaraNo.Cms.Entities;
-using QuaraNo.Cms.Links;
-using QuaraNo.Cms.OAuthService;
-using QuaraNo.Cms.OAuthService.Sources;
 using QuaraNo.Cms.Testing.Host;
-using QuaraNo.Cms.ViewRender;
 using QuaraNo.Cms.Common;
-using QuaraNo.Cms.Data;
 using QuaraNo.Cms.DomainResolver;
-using QuaraNo.Cms.Indices;
-using QuaraNo.Cms.QueryStructured;
-using QuaraNo.Cms.Links.MakePathValid;
 using QuaraNo.Cms.Html;
-using QuaraNo.Cms.Html.Widgets;
-using QuaraNo.Cms.DocumentRenderer;
-using QuaraNo.Cms.DocumentRenderer.Layout;
-using QuaraNo.Cms.DocumentRenderer.Content;
-using QuaraNo.Cms.Testing.Hosts.Extensions;
 using QuaraNo.Orm.Entities;
-using QuaraNo.Orm.Query;
 using System.Collections.Concurrent;
 
 using QuaraNo.Orm.Sqlite;
