@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Threading;
-using QuaraNo.Cms.CmsTypeCollection;
 using QuaraNo.Cms.MonitorExecution;
 using Xunit;
 

@@ -1,7 +1,6 @@
 using System.IO;
 using QuaraNo.Cms.Download;
 using QuaraNo.Common.IO;
-using QuaraNo.Common.Mimetype;
 using Xunit;
 
 namespace QuaraNo.Cms.Portal.Tests.Download

@@ -1,7 +1,7 @@
 using System.Net.Mime;
 using Xunit;
 
-namespace QuaraNo.Cms.Portal.Tests.System.Net.Mime
+namespace QuaraNo.Cms.Portal.Tests.Net.Mime
 {
     public class ContentDispositionTest
     {
