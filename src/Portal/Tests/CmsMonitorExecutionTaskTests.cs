@@ -1,6 +1,5 @@
 using System;
 using Microsoft.Extensions.DependencyInjection;
-using QuaraNo.Cms.CmsTypeCollection;
 using QuaraNo.Cms.Common;
 using QuaraNo.Cms.MonitorExecution;
 using QuaraNo.Cms.Testing.Host;

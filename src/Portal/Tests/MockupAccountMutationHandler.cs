@@ -2,13 +2,11 @@ using System.Linq;
 using System.Collections.Generic;
 using Microsoft.Extensions.DependencyInjection;
 using QuaraNo.Cms.Entities;
-using QuaraNo.Cms.Localization;
 using QuaraNo.Cms.Common;
 using QuaraNo.Cms.TrackMutations;
 using QuaraNo.Cms.Account;
 using QuaraNo.Orm.Entities;
 using QuaraNo.Orm.Sqlite;
-using QuaraNo.Orm.Query;
 using QuaraNo.Cms.Validation;
 using QuaraNo.Cms.Testing.Host;
 

@@ -29,7 +29,6 @@ using QuaraNo.Cms.Entities;
 using QuaraNo.Cms.Testing.Host;
 using QuaraNo.Cms.Common;
 using QuaraNo.Cms.DomainResolver;
-using QuaraNo.Cms.Html;
 using QuaraNo.Orm.Entities;
 using System.Collections.Concurrent;
 
@@ -37,11 +36,9 @@ using QuaraNo.Orm.Sqlite;
 
 using System.Diagnostics.CodeAnalysis;
 using QuaraNo.Cms.Common.Hosting;
-using QuaraNo.Cms.Resources;
 
 using Autofac;
 using Autofac.Extensions.DependencyInjection;
-using QuaraNo.Cms.ViewRenderService;
 using QuaraNo.Cms.Requests;
 
 

@@ -7,12 +7,7 @@ using Microsoft.Extensions.DependencyInjection;
 using QuaraNo.Cms.Requests;
 using Xunit;
 using QuaraNo.Cms.Testing.Host;
-using QuaraNo.Cms.Testing.Hosts;
 using QuaraNo.Cms.Validation;
-using QuaraNo.Cms.Data;
-using QuaraNo.Cms.Themes;
-using QuaraNo.Cms.CustomValidationAttributes;
-using QuaraNo.Cms.Testing.Hosts.Basic;
 
 namespace QuaraNo.Cms.Portal.Tests
 {

@@ -27,18 +27,15 @@ using QuaraNo.Cms.Entities;
 using QuaraNo.Cms.Testing.Host;
 using QuaraNo.Cms.Common;
 using QuaraNo.Cms.DomainResolver;
-using QuaraNo.Cms.Html;
 using QuaraNo.Common.IO;
 using QuaraNo.Orm.Entities;
 using System.Collections.Concurrent;
 using QuaraNo.Orm.Sqlite;
 using System.Diagnostics.CodeAnalysis;
 using QuaraNo.Cms.Common.Hosting;
-using QuaraNo.Cms.Resources;
 
 using Autofac;
 using Autofac.Extensions.DependencyInjection;
-using QuaraNo.Cms.ViewRenderService;
 using QuaraNo.Cms.Requests;
 
 

@@ -9,7 +9,6 @@ using QuaraNo.Cms.Portal.Tests;
 using QuaraNo.Cms.Requests;
 using QuaraNo.Cms.Testing.Host;
 using Xunit;
-using QuaraNo.Cms.AssetViews.Common;
 using QuaraNo.Orm.Entities;
 using QuaraNo.Orm;
 

@@ -1,6 +1,5 @@
 using QuaraNo.Cms.MonitorExecution;
 using QuaraNo.Cms.Requests;
-using QuaraNo.Cms.SourceImplementations;
 using QuaraNo.Cms.Testing.Host;
 using QuaraNo.Common.Threading;
 

@@ -1,5 +1,4 @@
 using QuaraNo.Cms.Controllers;
-using QuaraNo.Cms.Models;
 using QuaraNo.Cms.Portal.Controllers;
 using QuaraNo.Cms.Portal.Tests.Controller;
 using QuaraNo.Cms.Testing.Host;
