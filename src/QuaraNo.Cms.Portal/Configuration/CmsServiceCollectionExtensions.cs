@@ -7,12 +7,14 @@ using Microsoft.Extensions.DependencyInjection;
 using QuaraNo.Cms.Account;
 using QuaraNo.Cms.Activities;
 using QuaraNo.Cms.Common;
+using QuaraNo.Cms.Cookies.AcceptCookie;
 using QuaraNo.Cms.DomainResolver;
 using QuaraNo.Cms.Logging;
 using QuaraNo.Cms.Media;
 using QuaraNo.Cms.MonitorExecution;
 using QuaraNo.Cms.Instance;
 using QuaraNo.Cms.Requests;
+using QuaraNo.Cms.ViewRenderService;
 using QuaraNo.Cms.Threading;
 using QuaraNo.Cms.TrackMutations;
 using QuaraNo.Common.Encryption;
@@ -75,6 +77,12 @@ namespace QuaraNo.Cms.Configuration
             services.AddSingleton<IAccountMutationHandler>(s => s.GetRequiredService<AccountMutationHandler>());
             services.AddSingleton<ICmsMonitorLogger, CmsMonitorMemoryLogger>();
             services.AddSingleton<ICmsMonitorExecutionService, CmsExecutionMonitoringService>();
+
+            // Cookie consent, view rendering, actions and views, endpoints.
+            services.AddSingleton<ICmsAcceptCookieService, CmsAcceptCookieService>();
+            services.AddScoped<IViewRenderService, CmsViewRenderService>();
+            services.AddSingleton<CmsService>();
+            services.AddSingleton<ICmsEndpointHelper, CmsEndpointHelper>();
             return services;
         }
 

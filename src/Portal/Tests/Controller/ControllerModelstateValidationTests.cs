@@ -1,7 +1,6 @@
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.DependencyInjection;
-using QuaraNo.Cms.AssetViews;
 using QuaraNo.Cms.Controllers;
 using QuaraNo.Cms.Portal.Controllers;
 using QuaraNo.Cms.Requests;

@@ -5,7 +5,6 @@ using QuaraNo.Cms.Cookies;
 using QuaraNo.Cms.Cookies.AcceptCookie;
 using QuaraNo.Cms.Portal.Controllers;
 using QuaraNo.Cms.Requests;
-using QuaraNo.Cms.Authorization;
 using QuaraNo.Cms.Validation;
 
 namespace QuaraNo.Cms.Portal.Tests.Controller

@@ -1,4 +1,3 @@
-using QuaraNo.Cms.Portal.Tests.DataSeeder.Infrastructures;
 using QuaraNo.Cms.Entities;
 using QuaraNo.Orm.Entities;
 using Xunit;
@@ -74,6 +73,17 @@ public class HttpRequestExtensionsTests : IClassFixture<PortalTestHostContext>
         Assert.Equal($"http://{fromDns!.Dns}/HttpRequestExtensions/TestRequestUri", scopeResponse.Headers.Location.ToString());
         break;
     }
+  }
+
+  [Fact]
+  public void PublicProfileRedirectsToPrimaryNameTest()
+  {
+    // The host takes its profile from appsettings.json; the seeded "primairy_dns" domain forces its default name.
+    using var scope = _host.CreateNewScope();
+    Assert.Equal(CmsApplicationProfile.Public, scope.ServiceProvider.GetService<CmsApplicationInfo>()!.ApplicationProfile);
+    var response = _host.GetResponse("http://secondairy.mydomain.local/HttpRequestExtensions/TestRequestUri?a=1", "secondairy.mydomain.local");
+    Assert.Equal(HttpStatusCode.Found, response.Status);
+    Assert.Equal("http://primary.mydomain.local/HttpRequestExtensions/TestRequestUri?a=1", response.Headers.Location!.ToString());
   }
 }
 
