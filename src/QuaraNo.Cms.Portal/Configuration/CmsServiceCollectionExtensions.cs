@@ -7,13 +7,16 @@ using Microsoft.Extensions.DependencyInjection;
 using QuaraNo.Cms.Account;
 using QuaraNo.Cms.Activities;
 using QuaraNo.Cms.Common;
+using QuaraNo.Cms.Culture;
 using QuaraNo.Cms.DomainResolver;
 using QuaraNo.Cms.Logging;
 using QuaraNo.Cms.Media;
 using QuaraNo.Cms.MonitorExecution;
 using QuaraNo.Cms.Requests;
+using QuaraNo.Cms.Validation;
 using QuaraNo.Common.Encryption;
 using QuaraNo.Common.IO;
+using QuaraNo.Common.Localization;
 
 namespace QuaraNo.Cms.Configuration
 {
@@ -65,6 +68,12 @@ namespace QuaraNo.Cms.Configuration
             services.AddSingleton<ICmsActivitiesService, CmsActivitiesService>();
             services.AddSingleton<ICmsMonitorLogger, CmsMonitorMemoryLogger>();
             services.AddSingleton<ICmsMonitorExecutionService, CmsExecutionMonitoringService>();
+
+            // Cultures, translations and phone numbers.
+            services.AddLocalization();
+            services.AddSingleton<CultureHelper>();
+            services.AddSingleton(typeof(ICmsStringLocalizer<>), typeof(CmsStringLocalizer<>));
+            services.AddSingleton<PhoneNumberUtilWithCountry>();
             return services;
         }
 
