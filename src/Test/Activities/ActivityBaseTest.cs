@@ -9,7 +9,6 @@ using QuaraNo.Cms.Portal.Tests;
 using QuaraNo.Cms.Requests;
 using QuaraNo.Cms.Testing.Host;
 using Xunit;
-using QuaraNo.Cms.AssetViews.Common;
 using QuaraNo.Orm.Entities;
 using QuaraNo.Orm;
 
@@ -182,7 +181,7 @@ namespace QuaraNo.Cms.Test.Activities
                     var act_stream = ormContext.FetchCollection<ActivityStreamEntity>(
                         new Orm.Query()
                             .SetTable(ActivityStreamFields.Table)
-                            .AddJoin(ActivityStreamFields.Relations.Account)
+                            .AddJoin(ActivityStreamFields.Relation.Account)
                             .AddCondition(ActivityStreamFields.Id == streamEntity.Id & ActivityStreamFields.FkActivity == activityEntity.Id)
                             .AddField(ActivityStreamFields.Table)
                             .AddField(AccountFields.Table)
