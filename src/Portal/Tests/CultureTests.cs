@@ -7,8 +7,6 @@ using QuaraNo.Cms;
 using QuaraNo.Cms.Common;
 using QuaraNo.Cms.Requests;
 using QuaraNo.Cms.Testing.Host;
-using QuaraNo.Cms.Testing.Hosts;
-using QuaraNo.Cms.Testing.Hosts.Basic;
 
 namespace QuaraNo.Cms.Portal.Tests
 {

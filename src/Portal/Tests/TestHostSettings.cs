@@ -36,6 +36,7 @@ using QuaraNo.Cms.Common.Hosting;
 
 using Autofac;
 using Autofac.Extensions.DependencyInjection;
+using QuaraNo.Cms.ViewRenderService;
 using QuaraNo.Cms.Requests;
 
 
