@@ -4,6 +4,7 @@ using Microsoft.AspNetCore.Mvc.Abstractions;
 using Microsoft.AspNetCore.Mvc.Routing;
 using Microsoft.AspNetCore.Routing;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Options;
 using QuaraNo.Cms.Account;
 using QuaraNo.Cms.Activities;
 using QuaraNo.Cms.Common;
@@ -11,7 +12,9 @@ using QuaraNo.Cms.DomainResolver;
 using QuaraNo.Cms.Logging;
 using QuaraNo.Cms.Media;
 using QuaraNo.Cms.MonitorExecution;
+using QuaraNo.Cms.Portal;
 using QuaraNo.Cms.Requests;
+using QuaraNo.Cms.Session;
 using QuaraNo.Common.Encryption;
 using QuaraNo.Common.IO;
 
@@ -65,6 +68,10 @@ namespace QuaraNo.Cms.Configuration
             services.AddSingleton<ICmsActivitiesService, CmsActivitiesService>();
             services.AddSingleton<ICmsMonitorLogger, CmsMonitorMemoryLogger>();
             services.AddSingleton<ICmsMonitorExecutionService, CmsExecutionMonitoringService>();
+
+            // Sessions, authorization and the portal's nodes.
+            services.AddSingleton<IConfigureOptions<MvcOptions>, CmsSessionMvcOptions>();
+            services.AddSingleton<ICmsPortalNodeService, CmsPortalNodeService>();
             return services;
         }
 

@@ -1,0 +1,31 @@
+using System.Net;
+using Newtonsoft.Json.Linq;
+using QuaraNo.Cms.Testing.Host;
+
+namespace QuaraNo.Cms.Portal.Tests.Sessions
+{
+    /// <summary>
+    /// The <see cref="Controller.SessionTestController"/> actions that no other test calls.
+    /// </summary>
+    public class SessionTestControllerTests : IClassFixture<PortalTestHostContext>
+    {
+        private readonly UnitTestWebHost<PortalTestStartup> _webhost;
+
+        public SessionTestControllerTests(PortalTestHostContext fixture)
+        {
+            _webhost = fixture;
+        }
+
+        [Fact]
+        public void HasSessionSetSessionAndNotAuthorizedTest()
+        {
+            var client = new HttpWebHostClient(_webhost);
+            Assert.False(client.Get<JObject>("/SessionTest/HasSession").Data.Value<bool>("Id"));
+            Assert.Equal(HttpStatusCode.OK, client.Get("/SessionTest/SetSession").Status);
+            Assert.True(client.Get<JObject>("/SessionTest/HasSession").Data.Value<bool>("Id"));
+
+            Assert.Equal(HttpStatusCode.Unauthorized, client.Get("/SessionTest/HasSessionNotAuthorized").Status);
+            Assert.Equal(HttpStatusCode.Unauthorized, client.Get("/SessionTest/SetSessionBeforeException").Status);
+        }
+    }
+}
