@@ -58,13 +58,13 @@ namespace QuaraNo.Cms.Portal.Tests.Controller
                 logger.LogInformation($"Calling {urlWith} with empty model, should result in BadRequest");
                 // An empty model carries no token in its body, so the only way to pass is the
                 // header.
-                var model = new Cms.Models.SessionRequestModel();
+                var model = new QuaraNo.Cms.Models.SessionRequestModel();
                 result = _webhost.GetResponse(urlWith, model);
                 Assert.Equal(System.Net.HttpStatusCode.BadRequest, result.Item1);
 
                 // Provide the token with the request
                 logger.LogInformation($"Calling {urlWith} with empty model and token in header, should result in OK");
-                model = new Cms.Models.SessionRequestModel();
+                model = new QuaraNo.Cms.Models.SessionRequestModel();
                 // A header token is accepted for the model action as well, so the header works for
                 // both kinds of action.
                 result = _webhost.GetResponse(urlWith, model, (request) => { request.Headers.Add("request-token", requestToken); });

@@ -50,6 +50,7 @@ namespace QuaraNo.Cms.Portal.Controllers
     /// <summary>
     /// Base of the portal's controllers: every action asks for a signed-in account.
     /// </summary>
+    [AuthorizationRequired]
     public abstract class PortalControllerBase : CmsControllerBase
     {
         protected PortalControllerBase(CmsRequestContext requestContext) : base(requestContext)
