@@ -8,6 +8,6 @@ namespace QuaraNo.Cms.Models
     public class SessionRequestModel
     {
         [JsonProperty("request-token")]
-        public string RequestToken { get; set; }
+        public string? RequestToken { get; set; }
     }
 }

@@ -177,10 +177,10 @@ namespace QuaraNo.Cms.Portal.Tests.Sessions
             {
                 // Moves the session's last change back by the timeout plus 10 seconds, e.g. 1200 s
                 // timeout gives 1210 s ago, so it is stale on the next request.
-                entityHelper.UpdateDirect<Entities.SessionEntity>(new Entities.SessionEntity()
+                entityHelper.UpdateDirect<QuaraNo.Cms.Entities.SessionEntity>(new QuaraNo.Cms.Entities.SessionEntity()
                 {
                     DateModified = DateTime.Now.AddSeconds((sessionTimeout.Value + 10) * -1)
-                }, Entities.SessionFields.Id == session.SessionId);
+                }, QuaraNo.Cms.Entities.SessionFields.Id == session.SessionId);
 
                 return Ok();
             }
