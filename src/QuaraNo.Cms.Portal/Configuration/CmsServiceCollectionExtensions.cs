@@ -4,6 +4,7 @@ using Microsoft.AspNetCore.Mvc.Abstractions;
 using Microsoft.AspNetCore.Mvc.Routing;
 using Microsoft.AspNetCore.Routing;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Options;
 using QuaraNo.Cms.Account;
 using QuaraNo.Cms.Activities;
 using QuaraNo.Cms.Common;
@@ -14,8 +15,10 @@ using QuaraNo.Cms.Logging;
 using QuaraNo.Cms.Media;
 using QuaraNo.Cms.MonitorExecution;
 using QuaraNo.Cms.Instance;
+using QuaraNo.Cms.Portal;
 using QuaraNo.Cms.Requests;
 using QuaraNo.Cms.ViewRenderService;
+using QuaraNo.Cms.Session;
 using QuaraNo.Cms.Threading;
 using QuaraNo.Cms.TrackMutations;
 using QuaraNo.Cms.Validation;
@@ -91,6 +94,9 @@ namespace QuaraNo.Cms.Configuration
             services.AddSingleton<CultureHelper>();
             services.AddSingleton(typeof(ICmsStringLocalizer<>), typeof(CmsStringLocalizer<>));
             services.AddSingleton<PhoneNumberUtilWithCountry>();
+            // Sessions, authorization and the portal's nodes.
+            services.AddSingleton<IConfigureOptions<MvcOptions>, CmsSessionMvcOptions>();
+            services.AddSingleton<ICmsPortalNodeService, CmsPortalNodeService>();
             return services;
         }
 
