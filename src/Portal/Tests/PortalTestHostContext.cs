@@ -29,6 +29,7 @@ using QuaraNo.Cms.Entities;
 using QuaraNo.Cms.Testing.Host;
 using QuaraNo.Cms.Common;
 using QuaraNo.Cms.DomainResolver;
+using QuaraNo.Cms.Html;
 using QuaraNo.Orm.Entities;
 using System.Collections.Concurrent;
 
@@ -36,6 +37,7 @@ using QuaraNo.Orm.Sqlite;
 
 using System.Diagnostics.CodeAnalysis;
 using QuaraNo.Cms.Common.Hosting;
+using QuaraNo.Cms.Resources;
 
 using Autofac;
 using Autofac.Extensions.DependencyInjection;

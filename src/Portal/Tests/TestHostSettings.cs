@@ -27,12 +27,14 @@ using QuaraNo.Cms.Entities;
 using QuaraNo.Cms.Testing.Host;
 using QuaraNo.Cms.Common;
 using QuaraNo.Cms.DomainResolver;
+using QuaraNo.Cms.Html;
 using QuaraNo.Common.IO;
 using QuaraNo.Orm.Entities;
 using System.Collections.Concurrent;
 using QuaraNo.Orm.Sqlite;
 using System.Diagnostics.CodeAnalysis;
 using QuaraNo.Cms.Common.Hosting;
+using QuaraNo.Cms.Resources;
 
 using Autofac;
 using Autofac.Extensions.DependencyInjection;

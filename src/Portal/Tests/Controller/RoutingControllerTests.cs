@@ -1,4 +1,5 @@
 using QuaraNo.Cms.Controllers;
+using QuaraNo.Cms.Models;
 using QuaraNo.Cms.Portal.Controllers;
 using QuaraNo.Cms.Portal.Tests.Controller;
 using QuaraNo.Cms.Testing.Host;

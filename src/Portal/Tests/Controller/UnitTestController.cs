@@ -5,6 +5,7 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Routing;
 using QuaraNo.Cms;
 using QuaraNo.Cms.Common;
+using QuaraNo.Cms.Models;
 using QuaraNo.Cms.Requests;
 using QuaraNo.Cms.Portal.TestHelper;
 using QuaraNo.Common;

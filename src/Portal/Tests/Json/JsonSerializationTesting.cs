@@ -5,6 +5,7 @@ using QuaraNo.Cms.Testing.Host;
 using Microsoft.Extensions.FileProviders;
 using System.Text.Json.Serialization;
 using QuaraNo.Common.IO;
+using QuaraNo.Common.Localization;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft;
 using Newtonsoft.Json;
