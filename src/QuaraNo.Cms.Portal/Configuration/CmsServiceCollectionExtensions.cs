@@ -4,19 +4,27 @@ using Microsoft.AspNetCore.Mvc.Abstractions;
 using Microsoft.AspNetCore.Mvc.Routing;
 using Microsoft.AspNetCore.Routing;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Options;
 using QuaraNo.Cms.Account;
 using QuaraNo.Cms.Activities;
 using QuaraNo.Cms.Common;
+using QuaraNo.Cms.Cookies.AcceptCookie;
+using QuaraNo.Cms.Culture;
 using QuaraNo.Cms.DomainResolver;
 using QuaraNo.Cms.Logging;
 using QuaraNo.Cms.Media;
 using QuaraNo.Cms.MonitorExecution;
 using QuaraNo.Cms.Instance;
+using QuaraNo.Cms.Portal;
 using QuaraNo.Cms.Requests;
+using QuaraNo.Cms.ViewRenderService;
+using QuaraNo.Cms.Session;
 using QuaraNo.Cms.Threading;
 using QuaraNo.Cms.TrackMutations;
+using QuaraNo.Cms.Validation;
 using QuaraNo.Common.Encryption;
 using QuaraNo.Common.IO;
+using QuaraNo.Common.Localization;
 
 namespace QuaraNo.Cms.Configuration
 {
@@ -75,6 +83,20 @@ namespace QuaraNo.Cms.Configuration
             services.AddSingleton<IAccountMutationHandler>(s => s.GetRequiredService<AccountMutationHandler>());
             services.AddSingleton<ICmsMonitorLogger, CmsMonitorMemoryLogger>();
             services.AddSingleton<ICmsMonitorExecutionService, CmsExecutionMonitoringService>();
+
+            // Cookie consent, view rendering, actions and views, endpoints.
+            services.AddSingleton<ICmsAcceptCookieService, CmsAcceptCookieService>();
+            services.AddScoped<IViewRenderService, CmsViewRenderService>();
+            services.AddSingleton<CmsService>();
+            services.AddSingleton<ICmsEndpointHelper, CmsEndpointHelper>();
+            // Cultures, translations and phone numbers.
+            services.AddLocalization();
+            services.AddSingleton<CultureHelper>();
+            services.AddSingleton(typeof(ICmsStringLocalizer<>), typeof(CmsStringLocalizer<>));
+            services.AddSingleton<PhoneNumberUtilWithCountry>();
+            // Sessions, authorization and the portal's nodes.
+            services.AddSingleton<IConfigureOptions<MvcOptions>, CmsSessionMvcOptions>();
+            services.AddSingleton<ICmsPortalNodeService, CmsPortalNodeService>();
             return services;
         }
 

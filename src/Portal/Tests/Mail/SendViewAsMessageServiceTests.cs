@@ -1,7 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using Microsoft.Extensions.DependencyInjection;
 using QuaraNo.Cms.Html;
-using QuaraNo.Cms.OAuthService;
 using QuaraNo.Cms.Portal.Tests;
 using QuaraNo.Cms.Testing.Host;
 
