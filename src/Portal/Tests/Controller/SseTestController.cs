@@ -11,7 +11,6 @@ using QuaraNo.Cms;
 using QuaraNo.Cms.Common;
 using QuaraNo.Common;
 using static QuaraNo.Cms.Portal.Controllers.CmsControllerBase;
-using QuaraNo.Cms.Views;
 using Microsoft.AspNetCore.Http;
 using QuaraNo.Cms.Session;
 using JWT;

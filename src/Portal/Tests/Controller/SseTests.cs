@@ -16,14 +16,9 @@ using System.Text;
 using Xunit;
 using QuaraNo.Cms.Requests;
 using QuaraNo.Cms.Models;
-using QuaraNo.Cms.OAuthService.Model;
 using QuaraNo.Cms.Html;
 using System.Linq.Expressions;
-using QuaraNo.Cms.ImportExportModels;
-using QuaraNo.Cms.Preprocessing.Models;
 using QuaraNo.Cms.Validation;
-using QuaraNo.Cms.Services;
-using QuaraNo.Cms.AdditionalInformation;
 using QuaraNo.Cms.Signals.Models;
 
 namespace QuaraNo.Cms.Portal.Tests.Controller;
