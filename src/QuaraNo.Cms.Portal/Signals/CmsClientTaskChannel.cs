@@ -22,7 +22,7 @@ namespace QuaraNo.Cms.Signals
         /// <summary>
         /// The events in the order they were pushed, until <see cref="Complete"/>.
         /// </summary>
-        public ChannelReader<string> Events => _events.Reader;
+        internal ChannelReader<string> Events => _events.Reader;
 
         public void PushUpdate(CmsClientTaskState state, string message) =>
             Push(new CmsClientTaskResult<object> { State = state, Message = message });
@@ -36,7 +36,7 @@ namespace QuaraNo.Cms.Signals
         /// <summary>
         /// Ends the events: later updates are dropped.
         /// </summary>
-        public void Complete() => _events.Writer.TryComplete();
+        internal void Complete() => _events.Writer.TryComplete();
 
         private void Push<T>(CmsClientTaskResult<T> result) =>
             _events.Writer.TryWrite($"data: {JsonConvert.SerializeObject(result, _settings)}\n\n");
