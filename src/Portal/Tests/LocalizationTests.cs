@@ -4,14 +4,11 @@ using System.Threading;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 using QuaraNo.Cms.Testing.Host;
-using QuaraNo.Cms.Testing.Hosts;
-using QuaraNo.Cms.Testing.Hosts.Basic;
 using QuaraNo.Common.Localization;
 using QuaraNo.Common.Encryption;
 using QuaraNo.Cms;
 using QuaraNo.Cms.Common;
 using QuaraNo.Cms.Resources;
-using QuaraNo.Cms.Testing.Hosts.Extensions;
 
 namespace QuaraNo.Cms.Portal.Tests
 {

@@ -39,6 +39,7 @@ using QuaraNo.Cms.Common.Hosting;
 
 using Autofac;
 using Autofac.Extensions.DependencyInjection;
+using QuaraNo.Cms.ViewRenderService;
 using QuaraNo.Cms.Requests;
 
 

@@ -8,6 +8,7 @@ using QuaraNo.Cms.Account;
 using QuaraNo.Cms.Activities;
 using QuaraNo.Cms.Common;
 using QuaraNo.Cms.Cookies.AcceptCookie;
+using QuaraNo.Cms.Culture;
 using QuaraNo.Cms.DomainResolver;
 using QuaraNo.Cms.Logging;
 using QuaraNo.Cms.Media;
@@ -17,8 +18,10 @@ using QuaraNo.Cms.Requests;
 using QuaraNo.Cms.ViewRenderService;
 using QuaraNo.Cms.Threading;
 using QuaraNo.Cms.TrackMutations;
+using QuaraNo.Cms.Validation;
 using QuaraNo.Common.Encryption;
 using QuaraNo.Common.IO;
+using QuaraNo.Common.Localization;
 
 namespace QuaraNo.Cms.Configuration
 {
@@ -83,6 +86,11 @@ namespace QuaraNo.Cms.Configuration
             services.AddScoped<IViewRenderService, CmsViewRenderService>();
             services.AddSingleton<CmsService>();
             services.AddSingleton<ICmsEndpointHelper, CmsEndpointHelper>();
+            // Cultures, translations and phone numbers.
+            services.AddLocalization();
+            services.AddSingleton<CultureHelper>();
+            services.AddSingleton(typeof(ICmsStringLocalizer<>), typeof(CmsStringLocalizer<>));
+            services.AddSingleton<PhoneNumberUtilWithCountry>();
             return services;
         }
 
