@@ -1,5 +1,6 @@
 using System.Security.Cryptography;
 using QuaraNo.Cms.Entities;
+using QuaraNo.Orm.Entities;
 
 namespace QuaraNo.Cms.Account
 {
@@ -45,6 +46,34 @@ namespace QuaraNo.Cms.Account
         {
             account.PasswordSalt = CreateSalt();
             account.PasswordHash = HashPassword(password, account.PasswordSalt);
+        }
+
+        public const string AccountLockedOut = "Account locked out";
+        public const string InvalidCredentials = "Invalid credentials";
+
+        /// <summary>
+        /// The active, not locked-out account with these credentials, or null with the reason. A
+        /// wrong password counts as a failed sign-in: past the threshold the account is locked out;
+        /// a right one clears the count.
+        /// </summary>
+        public AccountEntity Authenticate(EntityHelper entityHelper, string email, string password, uint loginFailedThreshold, out string error)
+        {
+            var account = string.IsNullOrEmpty(email) ? null : entityHelper.FetchEntity<AccountEntity>(AccountFields.Email == email);
+            error = account == null || account.IsActive != true ? InvalidCredentials : account.LockedOut == true ? AccountLockedOut : null;
+            if (error != null)
+                return null;
+            var failed = CheckPassword(account, password) ? 0 : (account.LoginFailed ?? 0) + 1;
+            if (failed > 0 || account.LoginFailed > 0)
+            {
+                var update = new AccountEntity { LoginFailed = failed };
+                if (failed > loginFailedThreshold)
+                    update.LockedOut = true;
+                entityHelper.UpdateDirect(update, AccountFields.Id == account.Id);
+            }
+            if (failed == 0)
+                return account;
+            error = InvalidCredentials;
+            return null;
         }
 
         public bool CheckPassword(AccountEntity account, string password)

@@ -7,7 +7,6 @@ using Newtonsoft.Json.Linq;
 using QuaraNo.Cms.Account;
 using QuaraNo.Cms.Activities;
 using QuaraNo.Cms.Controllers;
-using QuaraNo.Cms.Entities;
 using QuaraNo.Cms.OAuthService.Common.Entities;
 using QuaraNo.Cms.OAuthServices.Common;
 using QuaraNo.Cms.Portal.Controllers;
@@ -63,8 +62,6 @@ namespace QuaraNo.Cms.OAuthServices.Controllers
     /// </summary>
     public abstract class CmsApiControllerBase<TService> : CmsControllerBase where TService : OauthServiceBase
     {
-        public const string AccountLockedOut = "Account locked out";
-
         protected CmsApiControllerBase(CmsRequestContext requestContext, IServiceProvider services, ICmsActivitiesService cmsActivitiesService) : base(requestContext)
         {
             Services = services;
@@ -87,32 +84,16 @@ namespace QuaraNo.Cms.OAuthServices.Controllers
             using var entityHelper = EntityHelper.Create();
             var app = OAuthService.GetApp(authorizeModel?.client_id);
             var scope = string.IsNullOrEmpty(authorizeModel?.scope) ? null : entityHelper.FetchEntity<OauthScopeEntity>(OauthScopeFields.Label == authorizeModel.scope);
-            var account = string.IsNullOrEmpty(authorizeModel?.username) ? null : entityHelper.FetchEntity<AccountEntity>(AccountFields.Email == authorizeModel.username);
             string error = null;
-            if (app == null)
-                error = "Invalid client";
-            else if (scope == null)
-                error = "Invalid scope";
-            else if (account == null || account.IsActive != true)
-                error = "Invalid credentials";
-            else if (account.LockedOut == true)
-                error = AccountLockedOut;
-            else if (!Services.GetRequiredService<AccountPasswordHelper>().CheckPassword(account, authorizeModel.password))
+            var account = app == null || scope == null ? null : Services.GetRequiredService<AccountPasswordHelper>()
+                .Authenticate(entityHelper, authorizeModel.username, authorizeModel.password, RequestContext.Settings().LoginFailedThreshold, out error);
+            if (account == null)
             {
-                account.LoginFailed = (account.LoginFailed ?? 0) + 1;
-                account.LockedOut = account.LoginFailed > RequestContext.Settings().LoginFailedThreshold;
-                entityHelper.Save(account);
-                error = "Invalid credentials";
-            }
-            if (error != null)
-            {
-                response.SetError(error);
+                response.SetError(app == null ? "Invalid client" : scope == null ? "Invalid scope" : error);
                 Response.StatusCode = (int)HttpStatusCode.Unauthorized;
                 return Json(response);
             }
 
-            account.LoginFailed = 0;
-            entityHelper.Save(account);
             var activity = new OAuthAuthorizationActivity
             {
                 FkApp = app.Id,

@@ -72,22 +72,11 @@ namespace QuaraNo.Cms.Portal.Controllers
             }
 
             using var entityHelper = EntityHelper.Create();
-            var account = entityHelper.FetchEntity<AccountEntity>(AccountFields.Email == model.Email);
-            if (account == null || account.IsActive != true || account.LockedOut == true)
-                return Refuse(response, account?.LockedOut == true ? "Account locked out" : "Invalid credentials");
-            if (!_passwordHelper.CheckPassword(account, model.Password))
-            {
-                var failed = (account.LoginFailed ?? 0) + 1;
-                var update = new AccountEntity { LoginFailed = failed };
-                if (failed >= settings.LoginFailedThreshold)
-                    update.LockedOut = true;
-                entityHelper.UpdateDirect(update, AccountFields.Id == account.Id);
-                return Refuse(response, "Invalid credentials");
-            }
+            var account = _passwordHelper.Authenticate(entityHelper, model.Email, model.Password, settings.LoginFailedThreshold, out var error);
+            if (account == null)
+                return Refuse(response, error);
             if (entityHelper.Count<AccountDomainEntity>(AccountDomainFields.FkAccount == account.Id & AccountDomainFields.FkDomain == RequestContext.Domain?.Id) == 0)
-                return Refuse(response, "Invalid credentials");
-            if (account.LoginFailed > 0)
-                entityHelper.UpdateDirect(new AccountEntity { LoginFailed = 0 }, AccountFields.Id == account.Id);
+                return Refuse(response, AccountPasswordHelper.InvalidCredentials);
 
             RequestContext.Session.SignIn(account);
             response.Succes = true;
