@@ -26,13 +26,7 @@ namespace QuaraNo.Cms.Activities
         {
             using var helper = EntityHelper.Create();
             var label = GetActivityLabel<T>();
-            var activity = helper.FetchEntity<ActivityEntity>(ActivityFields.Label == label);
-            if (activity == null)
-            {
-                activity = new ActivityEntity { Label = label, DateCreated = DateTime.Now };
-                helper.Save(activity);
-            }
-            return activity;
+            return helper.FetchOrCreate(ActivityFields.Label == label, () => new ActivityEntity { Label = label, DateCreated = DateTime.Now });
         }
 
         public bool Save<T>(CmsRequestContext requestContext, T activity) where T : ActivityBase<T>

@@ -21,12 +21,7 @@ namespace QuaraNo.Cms.Logging
         {
             _logger?.Log(level, "{Category}: {Message}", category, message);
             using var helper = EntityHelper.Create();
-            var logCategory = helper.FetchEntity<LogCategoryEntity>(LogCategoryFields.Label == category);
-            if (logCategory == null)
-            {
-                logCategory = new LogCategoryEntity { Label = category };
-                helper.Save(logCategory);
-            }
+            var logCategory = helper.FetchOrCreate(LogCategoryFields.Label == category, () => new LogCategoryEntity { Label = category });
             helper.Save(new LogEntity { FkCategory = logCategory.Id, Message = message, Level = (int)level, DateCreated = DateTime.Now });
         }
     }

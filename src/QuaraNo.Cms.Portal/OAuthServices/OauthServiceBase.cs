@@ -76,13 +76,7 @@ namespace QuaraNo.Cms.OAuthServices
         public OauthScopeEntity RegisterScope(string scope)
         {
             using var helper = EntityHelper.Create();
-            var entity = helper.FetchEntity<OauthScopeEntity>(OauthScopeFields.Label == scope);
-            if (entity == null)
-            {
-                entity = new OauthScopeEntity { Label = scope };
-                helper.Save(entity);
-            }
-            return entity;
+            return helper.FetchOrCreate(OauthScopeFields.Label == scope, () => new OauthScopeEntity { Label = scope });
         }
 
         public OAuthClientAppModel CreateApp(string name, params string[] scopes)

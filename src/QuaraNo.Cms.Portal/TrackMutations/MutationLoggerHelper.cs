@@ -41,15 +41,7 @@ namespace QuaraNo.Cms.TrackMutations
         /// The source row of this label, created when it does not exist.
         /// </summary>
         public TrackMutationSourceEntity GetOrCreateSource(EntityHelper entityHelper, string source)
-        {
-            var entity = entityHelper.FetchEntity<TrackMutationSourceEntity>(TrackMutationSourceFields.Label == source);
-            if (entity == null)
-            {
-                entity = new TrackMutationSourceEntity { Label = source };
-                entityHelper.Save(entity);
-            }
-            return entity;
-        }
+            => entityHelper.FetchOrCreate(TrackMutationSourceFields.Label == source, () => new TrackMutationSourceEntity { Label = source });
 
         /// <summary>
         /// Tracks that row <paramref name="fkMutation"/> of the source changed.

@@ -170,6 +170,20 @@ namespace QuaraNo.Orm.Entities
 
         public T FetchEntity<T>(Query query) where T : class, iEntity, new() => FetchCollection<T>(query).FirstOrDefault();
 
+        /// <summary>
+        /// The entity the condition selects; when there is none, the new one saved and given back.
+        /// </summary>
+        public T FetchOrCreate<T>(Condition condition, Func<T> create) where T : class, iEntity, new()
+        {
+            var entity = FetchEntity<T>(condition);
+            if (entity == null)
+            {
+                entity = create();
+                Save(entity);
+            }
+            return entity;
+        }
+
         public List<T> FetchCollection<T>() where T : class, iEntity, new() => FetchCollection<T>((Condition)null);
 
         public List<T> FetchCollection<T>(Condition condition) where T : class, iEntity, new() =>
