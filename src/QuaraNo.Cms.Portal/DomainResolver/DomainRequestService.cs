@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
 using QuaraNo.Cms.Common;
 using QuaraNo.Cms.Entities;
 using QuaraNo.Cms.Requests;
@@ -11,15 +12,26 @@ namespace QuaraNo.Cms.DomainResolver
     /// </summary>
     public class DomainRequestService : IDomainRequestService
     {
-        public DomainRequestResult GetDomain(HttpContext httpContext)
+        /// <summary>
+        /// A request's domain is read from its scope's cached tables, which later steps of the
+        /// request share.
+        /// </summary>
+        public CmsRequestedDomainResult GetDomain(HttpContext httpContext)
         {
-            using var helper = EntityHelper.Create();
-            var result = new DomainRequestResult
+            var result = new CmsRequestedDomainResult
             {
                 IsLocal = httpContext == null,
                 RequestedHostname = httpContext?.Request.Host.Host
             };
-            return DetectAndSetDomain(result, helper.FetchCollection<DomainEntity>(), helper.FetchCollection<DomainDnsEntity>());
+            if (httpContext != null)
+            {
+                var services = httpContext.RequestServices;
+                DetectAndSetDomain(result, services.GetRequiredService<EntityCollectionCache<DomainEntity>>().Collection, services.GetRequiredService<EntityCollectionCache<DomainDnsEntity>>().Collection);
+                return result;
+            }
+            using var helper = EntityHelper.Create();
+            DetectAndSetDomain(result, helper.FetchCollection<DomainEntity>(), helper.FetchCollection<DomainDnsEntity>());
+            return result;
         }
 
         public DomainRequestResult GetDefault()

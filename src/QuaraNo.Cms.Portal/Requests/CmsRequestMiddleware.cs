@@ -27,14 +27,7 @@ namespace QuaraNo.Cms.Requests
             var requestContext = httpContext.RequestServices.GetRequiredService<CmsRequestContext>();
 
             var result = domainService.GetDomain(httpContext);
-            requestContext.Storage(new CmsRequestedDomainResult
-            {
-                IsLocal = result.IsLocal,
-                RequestedHostname = result.RequestedHostname,
-                Domain = result.Domain,
-                DomainDns = result.DomainDns,
-                IsUnknownHost = result.IsUnknownHost
-            });
+            requestContext.Storage(result);
             requestContext.Domain = result.Domain;
             requestContext.DomainDns = result.DomainDns;
 

@@ -43,7 +43,7 @@ namespace QuaraNo.Cms.Requests
         /// The domain of the request; the default domain's default host name when there is no
         /// request or its host is unknown.
         /// </summary>
-        DomainRequestResult GetDomain(HttpContext httpContext);
+        CmsRequestedDomainResult GetDomain(HttpContext httpContext);
 
         /// <summary>
         /// The default domain (the lowest id) with its default host name.
