@@ -21,13 +21,14 @@ namespace QuaraNo.Cms
                 throw new ArgumentException("The expression must call an action", nameof(action));
             }
             var actionName = call.Method.GetCustomAttribute<ActionNameAttribute>()?.Name ?? call.Method.Name;
-            var controller = typeof(TController).Name;
-            if (controller.EndsWith("Controller"))
-            {
-                controller = controller.Substring(0, controller.Length - "Controller".Length);
-            }
-            return urlHelper.Action(actionName, controller);
+            return urlHelper.Action(actionName, ControllerName(typeof(TController)));
         }
+
+        /// <summary>
+        /// The controller's route name: its type's name without "Controller".
+        /// </summary>
+        public static string ControllerName(Type controller) =>
+            controller.Name.EndsWith("Controller") ? controller.Name[..^"Controller".Length] : controller.Name;
 
         /// <summary>
         /// The absolute address of the path on the host name, e.g. http://www.example.com/path.

@@ -2,6 +2,7 @@ using System.Reflection;
 using Microsoft.AspNetCore.Mvc;
 using QuaraNo.Cms.Nodes;
 using QuaraNo.Cms.Portal.Controllers;
+using QuaraNo.Common;
 
 namespace QuaraNo.Cms.Portal
 {
@@ -29,29 +30,11 @@ namespace QuaraNo.Cms.Portal
         public NodeContainer NodeContainer => _nodeContainer.Value;
 
         /// <summary>
-        /// The concrete <see cref="PortalControllerBase"/> types of the CMS and of the loaded
-        /// assemblies that reference it.
+        /// The concrete <see cref="PortalControllerBase"/> types of the loaded assemblies.
         /// </summary>
         public List<Type> FindAllControllerBaseTypesIncludingAssemblies()
         {
-            var cms = typeof(PortalControllerBase).Assembly;
-            return AppDomain.CurrentDomain.GetAssemblies()
-                .Where(a => !a.IsDynamic && (a == cms || a.GetReferencedAssemblies().Any(r => r.Name == cms.GetName().Name)))
-                .SelectMany(LoadableTypes)
-                .Where(t => t.IsClass && !t.IsAbstract && typeof(PortalControllerBase).IsAssignableFrom(t))
-                .ToList();
-        }
-
-        private static IEnumerable<Type> LoadableTypes(Assembly assembly)
-        {
-            try
-            {
-                return assembly.GetTypes();
-            }
-            catch (ReflectionTypeLoadException exception)
-            {
-                return exception.Types.Where(t => t != null);
-            }
+            return Types.FindTypesWithInterface(typeof(PortalControllerBase)).Where(t => t.IsClass && !t.IsAbstract).ToList();
         }
 
         private NodeContainer CreateNodeContainer()
@@ -68,7 +51,7 @@ namespace QuaraNo.Cms.Portal
                     container.NodeByAttribute[node] = new PortalSiteNode
                     {
                         Node = node,
-                        Controller = type.Name.EndsWith("Controller") ? type.Name[..^"Controller".Length] : type.Name,
+                        Controller = CmsUrlHelperExtensions.ControllerName(type),
                         Action = method.GetCustomAttribute<ActionNameAttribute>()?.Name ?? method.Name,
                         AuthorizationAttribute = authorization
                     };
