@@ -16,13 +16,14 @@ namespace QuaraNo.Cms.Portal.Tests.Cms
     public class CmsRequestContextAdditionalExtensionsTests : IClassFixture<PortalTestHostContext>
     {
         UnitTestWebHost<PortalTestStartup> _webhost;
-        DomainEntity? _domain;
-        DomainDnsEntity? _dns;
-        AuthorizationEntity? _adminAuthorizationEntity;
-        AuthorizationEntity? _middleAuthorizationEntity;
-        AuthorizationEntity? _accessAuthorizationEntity;
-        AccountEntity? _adminEntity;
-        AccountEntity? _userEntity;
+        static readonly object _fixtureLock = new object();
+        static DomainEntity? _domain;
+        static DomainDnsEntity? _dns;
+        static AuthorizationEntity? _adminAuthorizationEntity;
+        static AuthorizationEntity? _middleAuthorizationEntity;
+        static AuthorizationEntity? _accessAuthorizationEntity;
+        static AccountEntity? _adminEntity;
+        static AccountEntity? _userEntity;
 
         public CmsRequestContextAdditionalExtensionsTests(PortalTestHostContext fixture)
         {
@@ -120,16 +121,15 @@ namespace QuaraNo.Cms.Portal.Tests.Cms
         }
 
         /// <summary>
-        /// Builds the shared fixture data once per test-class instance and caches it in the fields.
-        /// Later calls return the cached tuple without touching the database. The lock only
-        /// serialises callers on this instance. It requires at least one existing domain with a DNS
-        /// row.
+        /// Builds the shared fixture data once per test class (xUnit makes an instance per test) and
+        /// caches it in the static fields. Later calls return the cached tuple without touching the
+        /// database. It requires at least one existing domain with a DNS row.
         /// </summary>
         protected (DomainEntity Domain, DomainDnsEntity DomainDns, AuthorizationEntity AdminAuthorization, AccountEntity admin, AccountEntity user) CreateAuthorizationAndAccounts(QuaraNo.Orm.Entities.EntityHelper entityHelper)
         {
-            lock (this)
+            lock (_fixtureLock)
             {
-                if (this._domain is null)
+                if (_domain is null)
                 {
                     var ll = entityHelper.FetchCollection<DomainEntity>();
 
@@ -481,7 +481,10 @@ namespace QuaraNo.Cms.Portal.Tests.Cms
                     Assert.NotEqual(scope, serviceScope);
                     // A system-account context made from the new scope is a separate object from
                     // the original request context.
-                    Assert.NotEqual(scope.CreateLocalRequestSystemAccountContext(), context);
+                    using (var systemContext = scope.CreateLocalRequestSystemAccountContext())
+                    {
+                        Assert.NotEqual(systemContext, context);
+                    }
                 }
             }
         }

@@ -67,8 +67,8 @@ public class SseTests : IClassFixture<PortalTestHostContext>
                 handler.Error += (sender, args) =>
                 {
                     _logger?.LogInformation("Error: {ArgsException}", args.Exception);
-                    // An error also releases the wait, so a failed connection passes this
-                    // assertion; only the elapsed time is checked here, not the message count.
+                    // An error also releases the wait early; the message count checked after the
+                    // wait then fails the test.
                     wait.Set();
                 };
                 handler.Connect();
@@ -81,6 +81,7 @@ public class SseTests : IClassFixture<PortalTestHostContext>
                 // the test, so a server that never sends two messages fails here instead of
                 // hanging.
                 Assert.True(wait.WaitOne(10000));
+                Assert.True(messages.Count >= 2);
             }
         }
     }
@@ -129,7 +130,7 @@ public class SseTests : IClassFixture<PortalTestHostContext>
             ManualResetEvent wait = new ManualResetEvent(false);
             // The handler is given the test host so the request goes to the in-process server; the
             // host part of the URL only has to parse.
-            TestEventSourceHandler handler = new TestEventSourceHandler("http://localhost" + url) { _webhost = _webhost, Logger = context.GetService<ILogger<TestEventSourceHandler>>() };
+            using TestEventSourceHandler handler = new TestEventSourceHandler("http://localhost" + url) { _webhost = _webhost, Logger = context.GetService<ILogger<TestEventSourceHandler>>() };
             handler.StateChange += (sender, args) =>
             {
                 _logger?.LogInformation("StateChange: {ArgsNewState}", args.NewState);
@@ -180,9 +181,6 @@ public class SseTests : IClassFixture<PortalTestHostContext>
             // steps should yield three received entries. An error that sets the wait early leaves
             // the count short and fails here.
             Assert.Equal(received.Count, programModel.Program.Count);
-            // Disposed explicitly here rather than by a using block, so it is skipped if an
-            // assertion above fails.
-            handler.Dispose();
         }
     }
 
@@ -308,7 +306,7 @@ public class SseTests : IClassFixture<PortalTestHostContext>
         Uri uri = new Uri(url);
         // A new client per case with default settings, so redirects are followed and the final
         // status is what gets compared.
-        HttpClient client = new HttpClient();
+        using HttpClient client = new HttpClient();
         Stopwatch watch = Stopwatch.StartNew();
         var result = await client.GetAsync(uri);
         watch.Stop();

@@ -30,7 +30,7 @@ public class HttpRequestExtensionsTests : IClassFixture<PortalTestHostContext>
     var uri = request.Uri();
     Assert.Null(uri);
 
-    var scopeFactory = _host.CreateNewScope();
+    using var scopeFactory = _host.CreateNewScope();
     var domainAddressProvider = scopeFactory.ServiceProvider.GetService<TestHostDomainName>();
     var domainAddress = domainAddressProvider!.DomainName;
 

@@ -42,7 +42,7 @@ namespace QuaraNo.Cms.Portal.Tests.Mvc
                     };
 
                     // Blocks the request thread until the worker thread has written its response.
-                    ManualResetEvent wait = new ManualResetEvent(false);
+                    using ManualResetEvent wait = new ManualResetEvent(false);
 
                     // The worker thread runs on its own, off the request thread, to check how a
                     // local request context behaves there.

@@ -59,7 +59,8 @@ namespace QuaraNo.Cms.Portal.Tests.OauthService
 
             // The account is tied to the first cached domain; with no domains FkDomain becomes
             // null.
-            List<DomainEntity> domains = _host.CreateNewScope().ServiceProvider.GetService<EntityCollectionCache<DomainEntity>>().Collection;
+            using var domainScope = _host.CreateNewScope();
+            List<DomainEntity> domains = domainScope.ServiceProvider.GetService<EntityCollectionCache<DomainEntity>>().Collection;
             Assert.NotNull(domains);
 
             // Create account

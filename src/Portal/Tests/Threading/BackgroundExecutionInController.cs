@@ -39,6 +39,6 @@ public class BackgroundExecutionInController : IClassFixture<PortalTestHostConte
         WaitForReturn.Set();
 
         // Wait for 10 seconds
-        WaitForTaskDone.WaitOne(10000);
+        Assert.True(WaitForTaskDone.WaitOne(10000));
     }
 }
