@@ -42,10 +42,10 @@ namespace QuaraNo.Cms.Account
         public List<SimpleAccountModel> Query(string query, List<uint> fkDomain)
         {
             using var entityHelper = EntityHelper.Create();
-            var accounts = entityHelper.FetchCollection<AccountDomainEntity>(AccountDomainFields.FkDomain.In(fkDomain.Cast<object>()))
+            var accountIds = entityHelper.FetchCollection<AccountDomainEntity>(AccountDomainFields.FkDomain.In(fkDomain))
                 .Select(d => d.FkAccount).ToHashSet();
             return entityHelper.FetchCollection<AccountEntity>()
-                .Where(a => accounts.Contains(a.Id) && ((a.Name ?? "").Contains(query, StringComparison.OrdinalIgnoreCase) || (a.Email ?? "").Contains(query, StringComparison.OrdinalIgnoreCase)))
+                .Where(a => accountIds.Contains(a.Id) && ((a.Name ?? "").Contains(query, StringComparison.OrdinalIgnoreCase) || (a.Email ?? "").Contains(query, StringComparison.OrdinalIgnoreCase)))
                 .Select(a => new SimpleAccountModel { Id = a.Id, Name = a.Name, Email = a.Email, IsActive = a.IsActive })
                 .ToList();
         }

@@ -40,14 +40,14 @@ namespace QuaraNo.Cms.Common
         private readonly Lazy<string> _avatarPrivatePath;
         private readonly Lazy<string> _publicCachePath;
 
-        public CmsApplicationInfo(IWebHostEnvironment env, IConfiguration Configuration, IOHelper ioHelper, CmsSettingsHelper cmsSettings, MediaSettingsHelper mediaSettings, CmsApplicationInfoSettings applicationInfoSettings, CmsApplicationProfileService profile, IHostApplicationLifetime applicationLifetime)
+        public CmsApplicationInfo(IWebHostEnvironment env, IConfiguration configuration, IOHelper ioHelper, CmsSettingsHelper cmsSettings, MediaSettingsHelper mediaSettings, CmsApplicationInfoSettings applicationInfoSettings, CmsApplicationProfileService profileService, IHostApplicationLifetime applicationLifetime)
         {
             Environment = env;
             IOHelper = ioHelper;
             CmsSettings = cmsSettings;
             MediaSettings = mediaSettings;
             ApplicationInfoSettings = applicationInfoSettings;
-            ApplicationProfile = profile.Profile;
+            ApplicationProfile = profileService.Profile;
             ApplicationLifetime = applicationLifetime;
             RuntimeHash = Convert.ToHexString(SHA1.HashData(Encoding.UTF8.GetBytes(env.ContentRootPath ?? ""))).Substring(0, 12).ToLowerInvariant();
             _privateStoragePath = new Lazy<string>(CreatePrivateStoragePath);

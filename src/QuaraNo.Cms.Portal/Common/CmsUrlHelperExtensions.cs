@@ -1,6 +1,7 @@
 using System.Linq.Expressions;
 using System.Reflection;
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.Extensions.DependencyInjection;
 using QuaraNo.Cms.Common;
 
 namespace QuaraNo.Cms
@@ -48,7 +49,7 @@ namespace QuaraNo.Cms
         /// </summary>
         public static string Content(this IUrlHelper urlHelper, FileInfo file)
         {
-            var applicationInfo = (CmsApplicationInfo)urlHelper.ActionContext.HttpContext.RequestServices.GetService(typeof(CmsApplicationInfo));
+            var applicationInfo = urlHelper.ActionContext.HttpContext.RequestServices.GetService<CmsApplicationInfo>();
             var relative = Path.GetRelativePath(applicationInfo.WebRootPath, file.FullName).Replace('\\', '/');
             var escaped = string.Join("/", relative.Split('/').Select(Uri.EscapeDataString));
             return urlHelper.Content("~/" + escaped);

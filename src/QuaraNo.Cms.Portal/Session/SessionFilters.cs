@@ -1,3 +1,4 @@
+using System.Net;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Controllers;
 using Microsoft.AspNetCore.Mvc.Filters;
@@ -54,7 +55,7 @@ namespace QuaraNo.Cms.Session
             if (requestContext.Account != null)
                 requestContext.Session.Update();
             else
-                context.Result = new StatusCodeResult(requestContext.Session.Status == eSessionState.Expired ? SessionExpiredStatus : 401);
+                context.Result = new StatusCodeResult(requestContext.Session.Status == eSessionState.Expired ? SessionExpiredStatus : (int)HttpStatusCode.Unauthorized);
         }
     }
 

@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Http.Headers;
 using System.Text;
 using Newtonsoft.Json;
+using QuaraNo.Cms.Session;
 
 namespace QuaraNo.Cms.Testing.Host
 {
@@ -24,7 +25,7 @@ namespace QuaraNo.Cms.Testing.Host
     /// </summary>
     public class HttpWebHostClient
     {
-        public const string SessionCookieName = "ws";
+        public const string SessionCookieName = CmsSession.CookieName;
 
         private readonly CookieContainer _cookies = new CookieContainer();
 
@@ -59,8 +60,7 @@ namespace QuaraNo.Cms.Testing.Host
 
         protected (HttpResponseMessage Response, string Body, Uri Uri) Send(HttpMethod method, string url, object model, Uri referer, Dictionary<string, string> headers)
         {
-            HttpClient client = webhost.CreateClient();
-            using (client)
+            using (var client = webhost.CreateClient())
             {
                 var uri = new Uri(client.BaseAddress, url);
                 for (int redirects = 0; ; redirects++)

@@ -1,4 +1,5 @@
 using System.ComponentModel.DataAnnotations;
+using System.Net;
 using Microsoft.AspNetCore.Mvc;
 using QuaraNo.Cms.Account;
 using QuaraNo.Cms.Controllers;
@@ -86,7 +87,7 @@ namespace QuaraNo.Cms.Portal.Controllers
         private IActionResult Refuse(VerboseResponseResult response, string error)
         {
             response.SetError(error);
-            return StatusCode(401, response);
+            return StatusCode((int)HttpStatusCode.Unauthorized, response);
         }
     }
 }

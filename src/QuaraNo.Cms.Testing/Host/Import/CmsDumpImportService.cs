@@ -33,28 +33,28 @@ namespace QuaraNo.Cms.Testing.Host.Import
                 Save(helper, new CultureEntity { Culture = culture.Culture, Language = culture.Language, LanguageCode = (int)culture.LanguageCode });
             }
 
-            foreach (var item in dump.Domains ?? new List<CmsDumpDomain>())
+            foreach (var dumpDomain in dump.Domains ?? new List<CmsDumpDomain>())
             {
                 var domain = new DomainEntity
                 {
-                    Label = item.label,
-                    Role = item.Role,
-                    ForcePrimaryDns = item.ForcePrimaryDns,
-                    SiteOwnerDescription = item.SiteOwner?.Description,
-                    LanguageCode = (int?)item.LanguageCode,
+                    Label = dumpDomain.label,
+                    Role = dumpDomain.Role,
+                    ForcePrimaryDns = dumpDomain.ForcePrimaryDns,
+                    SiteOwnerDescription = dumpDomain.SiteOwner?.Description,
+                    LanguageCode = (int?)dumpDomain.LanguageCode,
                     DateCreated = DateTime.Now
                 };
                 Save(helper, domain);
-                foreach (var name in item.Dns ?? new List<CmsDumpDomainDns>())
+                foreach (var dumpDns in dumpDomain.Dns ?? new List<CmsDumpDomainDns>())
                 {
-                    var dns = Save(helper, new DomainDnsEntity { FkDomain = domain.Id, Dns = name.Dns });
-                    if (name.Default)
+                    var dns = Save(helper, new DomainDnsEntity { FkDomain = domain.Id, Dns = dumpDns.Dns });
+                    if (dumpDns.Default)
                         domain.FkDefaultDns = dns.Id;
                 }
                 Save(helper, domain);
 
                 var authorizations = new Dictionary<string, AuthorizationEntity>();
-                foreach (var authorization in item.Authorization ?? new List<CmsDumpDomainAuthorization>())
+                foreach (var authorization in dumpDomain.Authorization ?? new List<CmsDumpDomainAuthorization>())
                 {
                     var entity = Save(helper, new AuthorizationEntity { Label = authorization.Label, FkDomain = domain.Id, DateCreated = DateTime.Now });
                     authorizations[authorization.Label] = entity;
@@ -62,21 +62,21 @@ namespace QuaraNo.Cms.Testing.Host.Import
                         Save(helper, new DomainAuthorizationRolesEntity { FkAuthorization = entity.Id, Role = (int)role });
                 }
 
-                foreach (var item2 in item.Accounts ?? new List<CmsDumpAccount>())
+                foreach (var dumpAccount in dumpDomain.Accounts ?? new List<CmsDumpAccount>())
                 {
                     var account = new AccountEntity
                     {
-                        Name = item2.Name,
-                        Email = item2.Email,
-                        IsActive = item2.Active,
+                        Name = dumpAccount.Name,
+                        Email = dumpAccount.Email,
+                        IsActive = dumpAccount.Active,
                         Origin = (int)eAccountOrigin.Import,
                         DateCreated = DateTime.Now,
                         DateModified = DateTime.Now
                     };
-                    passwordHelper.SetPassword(account, item2.Password);
+                    passwordHelper.SetPassword(account, dumpAccount.Password);
                     Save(helper, account);
                     Save(helper, new AccountDomainEntity { FkAccount = account.Id, FkDomain = domain.Id, DateCreated = DateTime.Now });
-                    foreach (var label in item2.Authorizations ?? new List<string>())
+                    foreach (var label in dumpAccount.Authorizations ?? new List<string>())
                     {
                         if (!authorizations.TryGetValue(label, out var authorization))
                             throw new InvalidOperationException($"Authorization {label} is not in the dump");
