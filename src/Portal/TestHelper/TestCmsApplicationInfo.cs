@@ -15,11 +15,8 @@ namespace QuaraNo.Cms.Portal.TestHelper
         /// temp path, created on first use.
         /// </summary>
         Lazy<string> createRuntimeTemporaryPath = new Lazy<string>(() =>
-        {
-            var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), DateTime.Now.ToTimestamp().ToString());
-            return path;
-        });
-        public TestCmsApplicationInfo(IWebHostEnvironment env, IConfiguration Configuration, IOHelper ioHelper, CmsSettingsHelper cmsSettings, MediaSettingsHelper mediaSettings, CmsApplicationInfoSettings applicationInfoSettings, CmsApplicationProfileService profile, IHostApplicationLifetime applicationLifetime) : base(env, Configuration, ioHelper, cmsSettings, mediaSettings, applicationInfoSettings, profile, applicationLifetime)
+            System.IO.Path.Combine(System.IO.Path.GetTempPath(), DateTime.Now.ToTimestamp().ToString()));
+        public TestCmsApplicationInfo(IWebHostEnvironment env, IConfiguration configuration, IOHelper ioHelper, CmsSettingsHelper cmsSettings, MediaSettingsHelper mediaSettings, CmsApplicationInfoSettings applicationInfoSettings, CmsApplicationProfileService profile, IHostApplicationLifetime applicationLifetime) : base(env, configuration, ioHelper, cmsSettings, mediaSettings, applicationInfoSettings, profile, applicationLifetime)
         {
         }
 

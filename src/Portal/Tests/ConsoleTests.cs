@@ -15,14 +15,14 @@ namespace QuaraNo.Cms.Portal.Tests
         [Fact]
         public void EscapeFilenamesTest()
         {
-            var unixStringBuild = new StringBuilder();
-            unixStringBuild.AppendConsoleFileName(PlatformID.Unix, "/path1/path2/some file'name.jpg");
-            Assert.Equal("\"/path1/path2/some file'name.jpg\"", unixStringBuild.ToString());
+            var builder = new StringBuilder();
+            builder.AppendConsoleFileName(PlatformID.Unix, "/path1/path2/some file'name.jpg");
+            Assert.Equal("\"/path1/path2/some file'name.jpg\"", builder.ToString());
 
-            unixStringBuild = new StringBuilder();
+            builder = new StringBuilder();
             // Windows gets the same double-quoted output as Unix for this path.
-            unixStringBuild.AppendConsoleFileName(PlatformID.Win32Windows, "/path1/path2/some file'name.jpg");
-            Assert.Equal("\"/path1/path2/some file'name.jpg\"", unixStringBuild.ToString());
+            builder.AppendConsoleFileName(PlatformID.Win32Windows, "/path1/path2/some file'name.jpg");
+            Assert.Equal("\"/path1/path2/some file'name.jpg\"", builder.ToString());
         }
     }
 }

@@ -265,15 +265,15 @@ namespace QuaraNo.Cms.Portal.Tests
 
                     Assert.Equal("nl-NL", cultureHelper.Current.Name);
 
-                    var viewOutput1en = rqCtx1.GetRenderService().RenderToString("~/Portal/Views/CmsTest/TestCulture.cshtml", null);
-                    Assert.Equal("nl-NL", viewOutput1en);
+                    var viewOutput1nl = rqCtx1.GetRenderService().RenderToString("~/Portal/Views/CmsTest/TestCulture.cshtml", null);
+                    Assert.Equal("nl-NL", viewOutput1nl);
 
                     var stringLocalizer = rqCtx1.GetService<QuaraNo.Common.Localization.ICmsStringLocalizer<Resources.CmsMessages>>();
                     Assert.NotNull(stringLocalizer);
                     Assert.Equal("Domein", stringLocalizer["account_domain"]);
 
-                    var viewTransOutput1en = rqCtx1.GetRenderService().RenderToString("~/Portal/Views/CmsTest/TestLabelTranslation.cshtml", null);
-                    Assert.Equal("Domein", viewTransOutput1en, StringComparer.InvariantCultureIgnoreCase);
+                    var viewTransOutput1nl = rqCtx1.GetRenderService().RenderToString("~/Portal/Views/CmsTest/TestLabelTranslation.cshtml", null);
+                    Assert.Equal("Domein", viewTransOutput1nl, StringComparer.InvariantCultureIgnoreCase);
                 }
             }
         }

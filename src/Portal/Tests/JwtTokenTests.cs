@@ -50,9 +50,7 @@ namespace QuaraNo.Cms.Portal.Tests
 
             IJwtEncoder encoder = new JwtEncoder(algoritm, serializer, urlEncoder);
 
-            string token = encoder.Encode(payload, secret);
-
-            return token;
+            return encoder.Encode(payload, secret);
         }
 
         /// <summary>
@@ -84,18 +82,18 @@ namespace QuaraNo.Cms.Portal.Tests
             // Round trip through the helper: what EncodeJwt produces must decode back to the same
             // values with DecodeJwt.
             var helper = new EncrypedKeyhelper("q4h5hyw54r", "43ha45hgarebre");
-            var token = new jwtModel()
+            var payload = new jwtModel()
             {
                 sm = 344,
                 an = 346
             };
-            var tokenJwt = helper.EncodeJwt(token);
+            var tokenJwt = helper.EncodeJwt(payload);
             Assert.NotNull(tokenJwt);
             Assert.NotEmpty(tokenJwt);
-            var tokenBack = helper.DecodeJwt<jwtModel>(tokenJwt);
-            Assert.NotNull(tokenBack);
-            Assert.NotNull(tokenBack.sm);
-            Assert.Equal(token.sm, tokenBack.sm);
+            var decoded = helper.DecodeJwt<jwtModel>(tokenJwt);
+            Assert.NotNull(decoded);
+            Assert.NotNull(decoded.sm);
+            Assert.Equal(payload.sm, decoded.sm);
         }
     }
 }

@@ -114,7 +114,7 @@ public class PortalTestStartup : TestStartupBase
         // this value.
         domainname.DomainName = "localhost";
 
-        using var transt = EntityHelper.Create();
+        using var entityHelper = EntityHelper.Create();
         //Create the database
         var importService = serviceProvider.GetService<CmsDumpImportService>();
         // The schema is checked for every concrete entity type before the emptiness check, so a
@@ -124,7 +124,7 @@ public class PortalTestStartup : TestStartupBase
         importService.ValidateSchema(types);
 
         // Should be empty
-        Assert.Empty(transt.FetchCollection<DomainEntity>());
+        Assert.Empty(entityHelper.FetchCollection<DomainEntity>());
 
         // The second domain forces its default DNS, which gives tests a host that redirects to the
         // primary name.
@@ -221,15 +221,15 @@ public class PortalTestStartup : TestStartupBase
         };
 
         // Validate schema
-        transt.ValidateSchema(new LogEntity());
+        entityHelper.ValidateSchema(new LogEntity());
         // These entities are checked on their own, since the import does not fill them.
-        transt.ValidateSchema(new LogCategoryEntity());
-        transt.ValidateSchema(new TrackMutationsEntity());
-        transt.ValidateSchema(new TrackMutationSourceEntity());
-        transt.ValidateSchema(new OauthAppEntity());
-        transt.ValidateSchema(new OauthScopeEntity());
-        transt.ValidateSchema(new OauthTokenEntity());
-        transt.ValidateSchema(new OauthTokenScopeEntity());
+        entityHelper.ValidateSchema(new LogCategoryEntity());
+        entityHelper.ValidateSchema(new TrackMutationsEntity());
+        entityHelper.ValidateSchema(new TrackMutationSourceEntity());
+        entityHelper.ValidateSchema(new OauthAppEntity());
+        entityHelper.ValidateSchema(new OauthScopeEntity());
+        entityHelper.ValidateSchema(new OauthTokenEntity());
+        entityHelper.ValidateSchema(new OauthTokenScopeEntity());
 
         // Import dump
         importService.Import(serviceProvider, cmsDump);

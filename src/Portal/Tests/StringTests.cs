@@ -24,12 +24,12 @@ public class StringTests
         var textLength = text.Length;
         // Block size 25 makes many slices and, unless the length happens to be a multiple of 25, a
         // shorter final slice that Math.Min must clamp.
-        var length = 25;
-        for (int i = 0; i < textLength; i += length)
+        var blockSize = 25;
+        for (int i = 0; i < textLength; i += blockSize)
         {
             // Without Math.Min the final Substring would ask for more characters than remain and
             // throw ArgumentOutOfRangeException.
-            test.Append(text.Substring(i, Math.Min(textLength - i, length)));
+            test.Append(text.Substring(i, Math.Min(textLength - i, blockSize)));
         }
         // Equality proves no character was lost, repeated or reordered across slice boundaries.
         Assert.Equal(test.ToString(), text);

@@ -78,24 +78,24 @@ namespace QuaraNo.Cms.Portal.Tests
                     File.Delete(dbName);
                 }
 
-				var typeOfIndexerDatabase = EntityProviderHandlerSettings.Create();
+				var providerSettings = EntityProviderHandlerSettings.Create();
 				// Set the location of the type of the provider
-				typeOfIndexerDatabase.EntityDataProviderType = typeof(SqliteProvider).AssemblyQualifiedName;
+				providerSettings.EntityDataProviderType = typeof(SqliteProvider).AssemblyQualifiedName;
 				// Set the location of the type of the connectionstring
-				typeOfIndexerDatabase.ConnectionString = $"Data Source={dbName},SQLITE_CONFIG_MULTITHREAD";
+				providerSettings.ConnectionString = $"Data Source={dbName},SQLITE_CONFIG_MULTITHREAD";
 
                 // SqlDebug is turned on for the test database.
-                typeOfIndexerDatabase.SqlDebug = true;
+                providerSettings.SqlDebug = true;
 
 				// Make sure the provider exists
-				Assert.NotNull(typeOfIndexerDatabase.EntityDataProviderType);
+				Assert.NotNull(providerSettings.EntityDataProviderType);
                 // Fails early if the assembly-qualified SqliteProvider name cannot be resolved to
                 // a type.
-                Assert.NotNull(EntityProviderHandler.GetType(typeOfIndexerDatabase.EntityDataProviderType));
+                Assert.NotNull(EntityProviderHandler.GetType(providerSettings.EntityDataProviderType));
 
 				// RegisterGlobal must come before CreateDatabase, since an override of
 				// CreateDatabase may rely on the registered provider.
-				EntityProviderHandler provider = new EntityProviderHandler(typeOfIndexerDatabase).RegisterGlobal();
+				EntityProviderHandler provider = new EntityProviderHandler(providerSettings).RegisterGlobal();
 				CreateDatabase(s);
 
 				return provider;

@@ -33,15 +33,15 @@ namespace QuaraNo.Cms.Test.Activities
                 // Saving a new entity assigns its Id; the fetch below reads it back through the
                 // service.
                 activity.Save(context);
-                var _activityService = context.GetService<ICmsActivitiesService>();
-                var act2 = _activityService.FetchById<PlainActivity>(activity.Id);
+                var activityService = context.GetService<ICmsActivitiesService>();
+                var fetched = activityService.FetchById<PlainActivity>(activity.Id);
 
-                Assert.Equal(activity.Id, act2.Id);
-                act2.SomeBool = true;
+                Assert.Equal(activity.Id, fetched.Id);
+                fetched.SomeBool = true;
                 // A second save of a fetched entity keeps the same Id, so it updates rather than
                 // inserting a new row.
-                act2.Save(context);
-                Assert.Equal(activity.Id, act2.Id);
+                fetched.Save(context);
+                Assert.Equal(activity.Id, fetched.Id);
             }
         }
 

@@ -49,7 +49,7 @@ namespace QuaraNo.Cms.Test.Activities
             using (var scope = _webhost.CreateNewScope())
             {
                 bool initDB = InitDB.Value;
-                var _activityService = scope.ServiceProvider.GetService<ICmsActivitiesService>();
+                var activityService = scope.ServiceProvider.GetService<ICmsActivitiesService>();
 
                 // Passing false reads only the attribute declared on the type itself, not any
                 // inherited one.
@@ -57,8 +57,8 @@ namespace QuaraNo.Cms.Test.Activities
                 Assert.Equal("InheritActivity", this.GetLabel<InheritActivity>());
                 // The service must return the label from the attribute, not the class name, for
                 // each activity type.
-                Assert.Equal("BaseActivity", _activityService.GetActivityLabel<BaseActivity>());
-                Assert.Equal("InheritActivity", _activityService.GetActivityLabel<InheritActivity>());
+                Assert.Equal("BaseActivity", activityService.GetActivityLabel<BaseActivity>());
+                Assert.Equal("InheritActivity", activityService.GetActivityLabel<InheritActivity>());
             }
         }
 
@@ -75,11 +75,11 @@ namespace QuaraNo.Cms.Test.Activities
             using (var scope = _webhost.CreateNewScope())
             {
                 bool initDB = InitDB.Value;
-                var _activityService = scope.ServiceProvider.GetService<ICmsActivitiesService>();
+                var activityService = scope.ServiceProvider.GetService<ICmsActivitiesService>();
 
                 // Returns the existing activity record for this type or creates one, so Exists
                 // must be true either way.
-                var reportActivity = _activityService.GetOrCreateActivity<BaseActivity>();
+                var reportActivity = activityService.GetOrCreateActivity<BaseActivity>();
                 Assert.True(reportActivity.Exists());
             }
         }
@@ -141,23 +141,23 @@ namespace QuaraNo.Cms.Test.Activities
                 // The context starts with no account, so this save runs without a logged-in user.
                 Assert.Null(context.Account);
                 bool initDB = InitDB.Value;
-                var _activityService = scope.ServiceProvider.GetService<ICmsActivitiesService>();
+                var activityService = scope.ServiceProvider.GetService<ICmsActivitiesService>();
 
                 var name = "Anna";
-                ContactActivity ia = new ContactActivity
+                ContactActivity contactActivity = new ContactActivity
                 {
                     Name = name,
                     Email = "anna@mail.example",
                     Phone = "+3112345678",
                     Message = "Test\nmessage",
                 };
-                ia.Progress = 0;
+                contactActivity.Progress = 0;
 
-                bool result = _activityService.Save(context, ia);
+                bool result = activityService.Save(context, contactActivity);
 
                 Assert.True(result);
-                Assert.NotNull(ia.Id);
-                var activityId = ia.Id.Value;
+                Assert.NotNull(contactActivity.Id);
+                var activityId = contactActivity.Id.Value;
 
                 using (var ormContext = EntityHelper.Create())
                 {
@@ -174,7 +174,7 @@ namespace QuaraNo.Cms.Test.Activities
                     Assert.Equal(activityId, streamEntity.Id);
                     Assert.NotNull(streamEntity.ObjData);
 
-                    var activityEntity = _activityService.GetOrCreateActivity<ContactActivity>();
+                    var activityEntity = activityService.GetOrCreateActivity<ContactActivity>();
 
                     // Joins the stream row to its account and limits it to the ContactActivity
                     // record, so exactly one row must match.
@@ -190,9 +190,9 @@ namespace QuaraNo.Cms.Test.Activities
                     Assert.Single(act_stream);
                 }
                 // Reloading by Id must restore the Name from the stored data.
-                ia = _activityService.FetchById<ContactActivity>(activityId);
-                Assert.NotNull(ia);
-                Assert.Equal(name, ia.Name);
+                contactActivity = activityService.FetchById<ContactActivity>(activityId);
+                Assert.NotNull(contactActivity);
+                Assert.Equal(name, contactActivity.Name);
             }
         }
     }

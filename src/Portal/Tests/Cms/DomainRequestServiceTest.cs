@@ -22,8 +22,8 @@ namespace QuaraNo.Cms.Portal.Tests.Cms
             using var scope = _host.CreateNewScope();
             using var context = scope.ServiceProvider.GetService<CmsRequestContext>()!;
             //get information outside of scope
-            using var entitler = EntityHelper.Create();
-            var domains = entitler.FetchCollection<DomainEntity>();
+            using var entityHelper = EntityHelper.Create();
+            var domains = entityHelper.FetchCollection<DomainEntity>();
             // The domain with the lowest Id is treated as the default. FirstOrDefault returns null
             // when there are no domains, and the assertions below would then throw.
             var defaultDomain = domains.OrderBy(d => d.Id).FirstOrDefault();
@@ -38,7 +38,7 @@ namespace QuaraNo.Cms.Portal.Tests.Cms
             Assert.True(resultLocal.IsLocal);
             var resultDefault = domainService.GetDefault();
             Assert.Equal(defaultDomain.FkDefaultDns, resultDefault.DomainDns.Id);
-            var defaultDns = entitler.FetchEntity<DomainDnsEntity>((DomainDnsFields.FkDomain == defaultDomain.Id) & (DomainDnsFields.Dns == "localhost")); //should be default
+            var defaultDns = entityHelper.FetchEntity<DomainDnsEntity>((DomainDnsFields.FkDomain == defaultDomain.Id) & (DomainDnsFields.Dns == "localhost")); //should be default
             // Hostname detection runs against the context's caches. "localhost" must map to the
             // default domain's localhost DNS entry.
             var testResult1 = domainService.DetectAndSetDomain(new DomainRequestResult()

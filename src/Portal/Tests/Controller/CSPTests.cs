@@ -79,8 +79,8 @@ namespace QuaraNo.Cms.Portal.Tests.Controller
 
             // Assigning the policy to a directive does not change how it renders on its own; the
             // output checked here comes from the policy alone.
-            ContentSecurityPolicyDirective frameSrcList = new ContentSecurityPolicyDirective();
-            frameSrcList.FrameSrc = frameSrc;
+            ContentSecurityPolicyDirective directive = new ContentSecurityPolicyDirective();
+            directive.FrameSrc = frameSrc;
             frameSrc.Render("frame-src".AsSpan(), outputBuilder);
             Assert.Equal("frame-src 'self' www.youtube.com; ", outputBuilder.ToString());
         }

@@ -86,7 +86,7 @@ namespace QuaraNo.Cms.Portal.Tests.Controller
                 {
                     using (EntityHelper entityHelper = EntityHelper.Create())
                     {
-                        CmsAccountHelper _accountHelper = requestContext.GetService<CmsAccountHelper>();
+                        CmsAccountHelper accountHelper = requestContext.GetService<CmsAccountHelper>();
                         var urlHelper = requestContext.UrlHelper();
 
                         HttpWebHostClient client = new HttpWebHostClient(_webhost);
@@ -102,7 +102,7 @@ namespace QuaraNo.Cms.Portal.Tests.Controller
                         Assert.Equal(HttpStatusCode.OK, result.Status);
                         Assert.NotNull(result.SessionCookie);
 
-                        var account = _accountHelper.GetDetails(entityHelper, requestContext, fkAccount);
+                        var account = accountHelper.GetDetails(entityHelper, requestContext, fkAccount);
 
                         Assert.NotNull(account);
                         // A new account starts with no domain links, which is what makes the first
@@ -129,7 +129,7 @@ namespace QuaraNo.Cms.Portal.Tests.Controller
                         Assert.Equal(HttpStatusCode.Unauthorized, postResult.Status);
 
                         //Sign the account into the first domain
-                        account = _accountHelper.GetDetails(entityHelper, requestContext, fkAccount);
+                        account = accountHelper.GetDetails(entityHelper, requestContext, fkAccount);
 
                         Assert.NotNull(account);
                         Assert.Null(account.Domains);
@@ -139,7 +139,7 @@ namespace QuaraNo.Cms.Portal.Tests.Controller
                         });
                         // Linking the account to the first cached domain is what allows the second
                         // sign-in with the same credentials and token to succeed.
-                        account = _accountHelper.SaveAccount(entityHelper, requestContext, account);
+                        account = accountHelper.SaveAccount(entityHelper, requestContext, account);
                         Assert.NotNull(account);
 
                         url = urlHelper.Action<LoginController>(c => c.SignInAccount(null));

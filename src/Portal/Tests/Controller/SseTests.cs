@@ -47,7 +47,7 @@ public class SseTests : IClassFixture<PortalTestHostContext>
 
             var messages = new List<string>();
             ManualResetEvent wait = new ManualResetEvent(false);
-            using (TestEventSourceHandler handler = new TestEventSourceHandler("http://localhost" + url) { _webhost = _webhost })
+            using (TestEventSourceHandler handler = new TestEventSourceHandler("http://localhost" + url) { Webhost = _webhost })
             {
                 handler.StateChange += (sender, args) =>
                 {
@@ -130,7 +130,7 @@ public class SseTests : IClassFixture<PortalTestHostContext>
             ManualResetEvent wait = new ManualResetEvent(false);
             // The handler is given the test host so the request goes to the in-process server; the
             // host part of the URL only has to parse.
-            using TestEventSourceHandler handler = new TestEventSourceHandler("http://localhost" + url) { _webhost = _webhost, Logger = context.GetService<ILogger<TestEventSourceHandler>>() };
+            using TestEventSourceHandler handler = new TestEventSourceHandler("http://localhost" + url) { Webhost = _webhost, Logger = context.GetService<ILogger<TestEventSourceHandler>>() };
             handler.StateChange += (sender, args) =>
             {
                 _logger?.LogInformation("StateChange: {ArgsNewState}", args.NewState);

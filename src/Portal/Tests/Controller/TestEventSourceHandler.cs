@@ -21,7 +21,7 @@ namespace QuaraNo.Cms.Portal.Tests.Controller
         }
 
 
-        public virtual UnitTestWebHost<PortalTestStartup> _webhost { get; set; }
+        public virtual UnitTestWebHost<PortalTestStartup> Webhost { get; set; }
 
         protected override HttpRequestMessage GetRequestMessage(string url)
         {
@@ -31,7 +31,7 @@ namespace QuaraNo.Cms.Portal.Tests.Controller
             request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("text/event-stream"));
             // Replaces any default agent with the host's agent name, at fixed version "1.0.0".
             request.Headers.UserAgent.Clear();
-            request.Headers.UserAgent.Add(new ProductInfoHeaderValue(_webhost.GetUserAgent(), "1.0.0"));
+            request.Headers.UserAgent.Add(new ProductInfoHeaderValue(Webhost.GetUserAgent(), "1.0.0"));
             return request;
         }
 
@@ -40,7 +40,7 @@ namespace QuaraNo.Cms.Portal.Tests.Controller
             var request = new HttpRequestMessage(HttpMethod.Post, new Uri(url).PathAndQuery);
             request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("text/event-stream"));
             request.Headers.UserAgent.Clear();
-            request.Headers.UserAgent.Add(new ProductInfoHeaderValue(_webhost.GetUserAgent(), "1.0.0"));
+            request.Headers.UserAgent.Add(new ProductInfoHeaderValue(Webhost.GetUserAgent(), "1.0.0"));
 
             // A null payload sends a POST with no body.
             if (payload != null)
@@ -53,9 +53,7 @@ namespace QuaraNo.Cms.Portal.Tests.Controller
 
         protected override HttpClient GetClient()
         {
-            var testServer = _webhost.Host.GetTestServer();
-            var client = testServer.CreateClient();
-            return client;
+            return Webhost.Host.GetTestServer().CreateClient();
         }
 
 

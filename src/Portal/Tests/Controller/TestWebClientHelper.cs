@@ -34,9 +34,7 @@ namespace QuaraNo.Cms.Portal.Tests.Controller
         {
             get
             {
-                var testServer = Webhost.Host.GetTestServer();
-                var client = testServer.CreateClient();
-                return client;
+                return Webhost.Host.GetTestServer().CreateClient();
             }
         }
     }

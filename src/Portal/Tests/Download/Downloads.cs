@@ -10,12 +10,10 @@ namespace QuaraNo.Cms.Portal.Tests.Download
         [Fact]
         public void FileDownloadWithMimetypeTest()
         {
-            FileDownloadWithMimetype download = null!;
-
             var file = new FileInfo(PathHelpers.GetTempFileName());
 
             // Without an explicit name, the download takes its name from the file on disk.
-            download = new FileDownloadWithMimetype(null!, file);
+            var download = new FileDownloadWithMimetype(null!, file);
 
             Assert.Equal(download.Filename, file.Name);
 

@@ -30,8 +30,8 @@ public class HttpRequestExtensionsTests : IClassFixture<PortalTestHostContext>
     var uri = request.Uri();
     Assert.Null(uri);
 
-    using var scopeFactory = _host.CreateNewScope();
-    var domainAddressProvider = scopeFactory.ServiceProvider.GetService<TestHostDomainName>();
+    using var scope = _host.CreateNewScope();
+    var domainAddressProvider = scope.ServiceProvider.GetService<TestHostDomainName>();
     var domainAddress = domainAddressProvider!.DomainName;
 
     // The seeded data must hold a domain with ForcePrimaryDns set and at least two host names, one
@@ -55,22 +55,22 @@ public class HttpRequestExtensionsTests : IClassFixture<PortalTestHostContext>
 
     // The request is sent with the secondary name as host, so redirect handling sees a non-primary
     // host.
-    var scopeResponse = _host.GetResponse($"http://{toDns!.Dns}/HttpRequestExtensions/TestRequestUri", toDns.Dns ?? "");
+    var response = _host.GetResponse($"http://{toDns!.Dns}/HttpRequestExtensions/TestRequestUri", toDns.Dns ?? "");
 
-    Assert.NotNull(scopeResponse.Content);
+    Assert.NotNull(response.Content);
 
     // Portal and Database profiles serve the secondary host directly; Public and any other profile
     // redirect with 302 to the same path on the default host name.
-    switch (scopeFactory.ServiceProvider.GetService<CmsApplicationInfo>()!.ApplicationProfile)
+    switch (scope.ServiceProvider.GetService<CmsApplicationInfo>()!.ApplicationProfile)
     {
       case CmsApplicationProfile.Portal:
       case CmsApplicationProfile.Database:
-        Assert.Equal(HttpStatusCode.OK, scopeResponse.Status);
+        Assert.Equal(HttpStatusCode.OK, response.Status);
         break;
       case CmsApplicationProfile.Public:
       default:
-        Assert.Equal(HttpStatusCode.Found, scopeResponse.Status);
-        Assert.Equal($"http://{fromDns!.Dns}/HttpRequestExtensions/TestRequestUri", scopeResponse.Headers.Location.ToString());
+        Assert.Equal(HttpStatusCode.Found, response.Status);
+        Assert.Equal($"http://{fromDns!.Dns}/HttpRequestExtensions/TestRequestUri", response.Headers.Location.ToString());
         break;
     }
   }

@@ -49,9 +49,9 @@ public class EncryptedSerializerTests : IClassFixture<PortalTestHostContext>
             Assert.False(isMatch);
             
             // Check if deserializing works
-            var val = (JsonConvert.DeserializeObject<SerializeMe>(data));
+            var val = JsonConvert.DeserializeObject<SerializeMe>(data);
             Assert.NotNull(val);
-            Assert.Equal((uint)999, val?.Key?.Id);
+            Assert.Equal(999u, val?.Key?.Id);
         }
     }
     

@@ -23,7 +23,7 @@ namespace QuaraNo.Cms.Portal.Tests.Monitoring
             bool hasRun = false;
             // The delegate sets two events, one on entry and one on completion, so the test can
             // tell that it started apart from that it finished.
-            var awaiter = service.ExecuteAsync("execute", timeout, () =>
+            var task = service.ExecuteAsync("execute", timeout, () =>
             {
                 resetEventInThread.Set();
                 hasRun = true;
@@ -38,7 +38,7 @@ namespace QuaraNo.Cms.Portal.Tests.Monitoring
 
             // Awaiting afterwards shows that the returned state matches a run that has already
             // finished.
-            var result = await awaiter;
+            var result = await task;
 
             Assert.Equal(MonitorExecutionState.Finished, result.State);
         }

@@ -38,13 +38,12 @@ namespace QuaraNo.Cms.Portal.Tests.MutationTracking
                 // A timestamp suffix keeps instance identifiers unique across runs against the
                 // same database.
                 string cliIdentifier = $"test-client-{DateTime.Now.ToTimestamp()}";
-                CmsInstanceEntity entity = null;
 
                 var mutationLogger = scope.ServiceProvider.GetService<MutationLoggerHelper>();
                 Assert.NotNull(mutationLogger);
 
                 // Create client
-                entity = mutationLogger.GetOrCreateInstance(entityHelper, cliIdentifier, null);
+                var entity = mutationLogger.GetOrCreateInstance(entityHelper, cliIdentifier, null);
                 Assert.NotNull(entity?.Id);
                 Assert.NotNull(entity.Instance);
                 Assert.Null(entity.Hostname);
@@ -88,8 +87,8 @@ namespace QuaraNo.Cms.Portal.Tests.MutationTracking
                 TestMutationHandlerItem item = new TestMutationHandlerItem(services.GetService<MutationLoggerHelper>(), services.GetService<IServiceScopeFactory>());
 
                 // Built through ActivatorUtilities so the constructor dependencies come from the
-                // scope, while the generic handler type is given directly.
-                LocalMutationHandler<MutationHandlerContainer> handler = ActivatorUtilities.CreateInstance(services, typeof(LocalMutationHandler<MutationHandlerContainer>)) as LocalMutationHandler<MutationHandlerContainer>;
+                // scope.
+                var handler = ActivatorUtilities.CreateInstance<LocalMutationHandler<MutationHandlerContainer>>(services);
                 Assert.NotNull(handler);
                 handler.Handler.Register(item);
 

@@ -99,29 +99,29 @@ namespace QuaraNo.Cms.Portal.Tests.Mvc
                     // Scoped services resolved from two different scopes are compared here.
                     response.ScopedModelEqual = scoped1.Equals(scoped2);
 
-                    var request1 = scope.ServiceProvider.GetService<CmsRequestContextStack>();
-                    var request2 = scope2.ServiceProvider.GetService<CmsRequestContextStack>();
+                    var stack1 = scope.ServiceProvider.GetService<CmsRequestContextStack>();
+                    var stack2 = scope2.ServiceProvider.GetService<CmsRequestContextStack>();
 
-                    response.CmsRequestContextStackEqual = request1.Equals(request2);
+                    response.CmsRequestContextStackEqual = stack1.Equals(stack2);
 
-                    var localrequest1 = request1.CreateLocalRequestContext();
-                    var localrequest2 = request2.CreateLocalRequestContext();
+                    var localrequest1 = stack1.CreateLocalRequestContext();
+                    var localrequest2 = stack2.CreateLocalRequestContext();
 
                     response.CreateLocalRequestContextEqual = localrequest1.Equals(localrequest2);
 
                     // Records stack depths after one local context was pushed on each stack.
-                    response.Count1 = request1.Count;
-                    response.Count2 = request2.Count;
+                    response.Count1 = stack1.Count;
+                    response.Count2 = stack2.Count;
 
                     // Pushes a second local context on the first stack to compare against the
                     // earlier ones.
-                    var localRequestOnStack = request1.CreateLocalRequestContext();
+                    var localRequestOnStack = stack1.CreateLocalRequestContext();
 
                     response.localRequestOnStackEqual = localrequest1.Equals(localRequestOnStack);
                     response.localRequestOnStackEqual2 = localrequest2.Equals(localRequestOnStack);
 
-                    response.localRequestOnStack1Count = request1.Count;
-                    response.localRequestOnStack2Count = request2.Count;
+                    response.localRequestOnStack1Count = stack1.Count;
+                    response.localRequestOnStack2Count = stack2.Count;
 
                     var singleton1 = localrequest1.GetService<ASingletonModel>();
                     var singleton2 = localrequest2.GetService<ASingletonModel>();

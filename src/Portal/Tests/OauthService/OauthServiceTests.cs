@@ -71,9 +71,9 @@ namespace QuaraNo.Cms.Portal.Tests.OauthService
                 IsActive = true,
                 Origin = eAccountOrigin.Admin,
                 Domains = new List<CmsAccountDomain>()
-                        {{
+                        {
                             new CmsAccountDomain() { FkDomain = domains.FirstOrDefault()?.Id }
-                        }}
+                        }
             };
 
             var result = _host.Post("/ApiTest/CreateAccount", accountModel);

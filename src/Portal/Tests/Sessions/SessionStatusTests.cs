@@ -35,13 +35,13 @@ namespace QuaraNo.Cms.Portal.Tests.Sessions
                 {
                     webhost = _webhost,
                     FollowRedirects = true
-                }; ;
+                };
 
                 var result = client.PostAjax(url);
                 // Without sign-in the protected action answers 401.
                 Assert.Equal(HttpStatusCode.Unauthorized, result.Status);
 
-                bool signInResult = client.SignIn(serviceProvider, "test", "Welkom123!");
+                bool signInResult = client.SignIn(serviceProvider, PortalTestStartup.AdminAccount.Email, PortalTestStartup.AdminAccount.Password);
 
                 Assert.True(signInResult);
 

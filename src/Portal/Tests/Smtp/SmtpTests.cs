@@ -22,8 +22,6 @@ namespace QuaraNo.Cms.Portal.Tests.Smtp
 
             Assert.NotNull(mailAddress?.Address);
 
-            var parserOptions = new ParserOptions();
-
             // MimeKit parsing must accept the address as well as the portal's own helpers.
             Assert.True(MailboxAddress.TryParse(ParserOptions.Default, recipient, out mailAddress));
             Assert.True(FormattedAs.EmailAddress(ref recipient));

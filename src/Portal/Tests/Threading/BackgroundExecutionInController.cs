@@ -29,13 +29,10 @@ public class BackgroundExecutionInController : IClassFixture<PortalTestHostConte
         WaitForReturn.Reset();
         WaitForTaskDone.Reset();
 
-        // Inject testhostDomain domainname
-        var domainname = scope.ServiceProvider.GetService<TestHostDomainName>();
-
         // The controller waits on WaitForReturn, so the response has to come back before the event
         // is set, or the request would hang.
-        var request = _webhost.GetResponse("/BackgroundRun/Run");
-        Assert.Equal(HttpStatusCode.OK, request.Item1);
+        var response = _webhost.GetResponse("/BackgroundRun/Run");
+        Assert.Equal(HttpStatusCode.OK, response.Item1);
         WaitForReturn.Set();
 
         // Wait for 10 seconds

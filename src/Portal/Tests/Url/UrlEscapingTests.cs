@@ -22,13 +22,13 @@ public class UrlEscapingTests : IClassFixture<PortalTestHostContext>
     public void UrlContentWithFileTests()
     {
         using var scoped = _webhost.CreateNewScope();
-        var cmsService = scoped.ServiceProvider.GetService<QuaraNo.Cms.Common.CmsApplicationInfo>();
+        var applicationInfo = scoped.ServiceProvider.GetService<QuaraNo.Cms.Common.CmsApplicationInfo>();
         // The file name has spaces on purpose, to check that Content escapes them.
-        var f = PathHelpers.FileInfo(cmsService.PublicCachePath, "eiken houten vloer.jpg");
+        var file = PathHelpers.FileInfo(applicationInfo.PublicCachePath, "eiken houten vloer.jpg");
 
         var urlHelper = scoped.ServiceProvider.GetService<Microsoft.AspNetCore.Mvc.IUrlHelper>();
 
-        var content = urlHelper.Content(f);
+        var content = urlHelper.Content(file);
 
         Assert.NotNull(content);
 

@@ -15,7 +15,7 @@ public class JwtTokenTests
         {
             // Any non-empty string works as the HMAC secret; the token has to decode with this
             // same value.
-            var SessionToken = "ar3ga34ga";
+            var secret = "ar3ga34ga";
 
             var payload = new jwtModel()
             {
@@ -23,15 +23,15 @@ public class JwtTokenTests
                 an=1
             };
             //// Create token using secret provided
-            var token = CreateToken(SessionToken, (object)payload);
+            var token = CreateToken(secret, payload);
 
             Assert.NotNull(token);
             Assert.NotEmpty(token);
 
-            var decodedp = DecodeToken<jwtModel>(SessionToken, token);
-            Assert.NotNull(decodedp);
-            Assert.NotNull(decodedp.sm);
-            Assert.Equal(payload.sm, decodedp.sm);
+            var decoded = DecodeToken<jwtModel>(secret, token);
+            Assert.NotNull(decoded);
+            Assert.NotNull(decoded.sm);
+            Assert.Equal(payload.sm, decoded.sm);
         }
 
     protected string CreateToken(string secret, object payload)
@@ -44,12 +44,11 @@ public class JwtTokenTests
 
 
         IJwtAlgorithm algorithm = new HMACSHA256Algorithm();
-        IJsonSerializer serializer = new JsonNetSerializer(); ;
+        IJsonSerializer serializer = new JsonNetSerializer();
         IBase64UrlEncoder urlEncoder = new JwtBase64UrlEncoder();
         IJwtEncoder encoder = new JwtEncoder(algorithm, serializer, urlEncoder);
 
-        var jwt = encoder.Encode(payload, secret);
-        return jwt;
+        return encoder.Encode(payload, secret);
     }
 
 
@@ -58,13 +57,11 @@ public class JwtTokenTests
     /// </summary>
     protected T? DecodeToken<T>(string secret, string token) where T : class, new()
     {
-        var decoded = new JwtBuilder()
+        return new JwtBuilder()
             .WithAlgorithm(new HMACSHA256Algorithm())
             .WithSecret(secret)
             .MustVerifySignature()
             .Decode<T>(token);
-
-        return decoded;
     }
 
     [Fact]
@@ -85,10 +82,10 @@ public class JwtTokenTests
         Assert.NotEmpty(token);
 
 
-        var decodedp = encrypedKeyHelper.DecodeJwt<jwtModel>(token);
-        Assert.NotNull(decodedp);
-        Assert.NotNull(decodedp.sm);
-        Assert.Equal(payload.sm, decodedp.sm);
+        var decoded = encrypedKeyHelper.DecodeJwt<jwtModel>(token);
+        Assert.NotNull(decoded);
+        Assert.NotNull(decoded.sm);
+        Assert.Equal(payload.sm, decoded.sm);
     }
 
 

@@ -19,15 +19,15 @@ public class CmsServiceTests : IClassFixture<PortalTestHostContext>
     {
         // A fresh scope, so scoped services are not shared with other tests on the same fixture.
         using var scope = _webhost.CreateNewScope();
-        var scopedService = scope.ServiceProvider;
+        var serviceProvider = scope.ServiceProvider;
 
-        Assert.NotNull(scopedService);
+        Assert.NotNull(serviceProvider);
 
-        var cmsService = scopedService.GetService<CmsService>();
+        var cmsService = serviceProvider.GetService<CmsService>();
         Assert.NotNull(cmsService);
 
         // Empty lists mean the controllers or views were not discovered in the test host.
-        Assert.NotEmpty(cmsService.GetActions(scopedService));
+        Assert.NotEmpty(cmsService.GetActions(serviceProvider));
         Assert.NotEmpty(cmsService.GetViews());
     }
 }

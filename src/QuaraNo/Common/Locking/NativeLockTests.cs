@@ -61,11 +61,11 @@ namespace QuaraNo.Common.Locking
 
         protected System.Threading.Thread RunInThread(Action action)
         {
-            var thread1 = new System.Threading.Thread(() => { action?.Invoke(); });
+            var thread = new System.Threading.Thread(() => { action?.Invoke(); });
 
-            thread1.Start();
+            thread.Start();
 
-            return thread1;
+            return thread;
         }
 
         [Fact]
