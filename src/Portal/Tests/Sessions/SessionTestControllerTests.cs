@@ -5,7 +5,8 @@ using QuaraNo.Cms.Testing.Host;
 namespace QuaraNo.Cms.Portal.Tests.Sessions
 {
     /// <summary>
-    /// The <see cref="Controller.SessionTestController"/> actions that no other test calls.
+    /// The session actions of <see cref="Controller.SessionTestController"/>: reading and setting a
+    /// session, and the actions that need sign-in.
     /// </summary>
     public class SessionTestControllerTests : IClassFixture<PortalTestHostContext>
     {

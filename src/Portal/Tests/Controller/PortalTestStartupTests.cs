@@ -8,14 +8,14 @@ using QuaraNo.Orm.Entities;
 namespace QuaraNo.Cms.Portal.Tests.Controller
 {
     /// <summary>
-    /// The start's jobs that no other test reaches: canonical addresses, a view over HTTP and the
-    /// service-worker service the test start swaps in.
+    /// What the test start wires in: canonical addresses and a view over HTTP through the
+    /// UnitTest controller, and the service-worker service it swaps in.
     /// </summary>
-    public class StartJobsTests : IClassFixture<PortalTestHostContext>
+    public class PortalTestStartupTests : IClassFixture<PortalTestHostContext>
     {
         private readonly UnitTestWebHost<PortalTestStartup> _webhost;
 
-        public StartJobsTests(PortalTestHostContext fixture)
+        public PortalTestStartupTests(PortalTestHostContext fixture)
         {
             _webhost = fixture;
         }
