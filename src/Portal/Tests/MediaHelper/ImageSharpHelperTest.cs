@@ -66,7 +66,7 @@ public class ImageSharpHelperTest : IClassFixture<PortalTestHostContext>
     [Theory]
     [InlineData("./Resources/MediaHelper/monkey photo.jpg")]
     [InlineData("./Resources/MediaHelper/eiken-lamel-kamer-deur.jpg")]
-    public void ImageMagicResizeImageWithSingleDimensionTest(string filePath)
+    public void ImageMagickResizeImageWithSingleDimensionTest(string filePath)
     {
         var file = PathHelpers.FileInfo(filePath);
         Assert.True(file?.Exists, "File " + filePath + " does not exist");
